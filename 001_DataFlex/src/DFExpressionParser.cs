@@ -67,6 +67,20 @@ namespace DataFlex
             ExpressionText = expcontent;
             this.Parse();
         }
+
+        /// <summary>
+        /// A word operator of the given length at parsePosition stands alone only where no name
+        /// character (letter, digit or _) touches it on either side.
+        /// </summary>
+        private bool IsWordOperatorAt(int length)
+        {
+            return !IsNameCharAt(parsePosition - 1) && !IsNameCharAt(parsePosition + length);
+        }
+
+        private bool IsNameCharAt(int position)
+        {
+            return (position >= 0) && (position < ExpressionText.Length) && (char.IsLetterOrDigit(ExpressionText[position]) || (ExpressionText[position] == '_'));
+        }
         /// <summary>
         /// Sets eofOp to the index of the operator's last character, so a match at position 4 of
         /// "MAX" leaves eofOp at 6. One-character operators are tested first, so "&lt;=" and
@@ -88,9 +102,9 @@ namespace DataFlex
                 {
                     b1 = ExpressionText.Substring(parsePosition, 2);
                     // Trim lets "OR" match with a leading or trailing blank, and ToUpper lets it
-                    // match in any case; the match also fires inside a word such as "ORDER".
+                    // match in any case; inside a word such as "ORDER" it does not match.
                     string s = b1.Trim().ToUpper();
-                    if((s == "<=") || (s == ">=") || (s == "OR"))
+                    if((s == "<=") || (s == ">=") || ((s == "OR") && IsWordOperatorAt(2)))
                     {
                         eofOp = parsePosition + 1;
                         return true;
@@ -100,7 +114,7 @@ namespace DataFlex
                 {
                     b1 = ExpressionText.Substring(parsePosition, 3);
                     string s = b1.Trim().ToUpper();
-                    if((s == "MAX") || (s == "MIN") || (s == "NOT") || (s == "AND"))
+                    if(((s == "MAX") || (s == "MIN") || (s == "NOT") || (s == "AND")) && IsWordOperatorAt(3))
                     {
                         eofOp = parsePosition + 2;
                         return true;

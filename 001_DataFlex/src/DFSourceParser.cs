@@ -149,9 +149,7 @@ namespace DataFlex
                         buffer += ch.ToString();
                         needStringMatch = 0;
                         inString = false;
-                        // A double-quoted string inside a meta tag stays in the tag; a single
-                        // quote never starts a string here, so inString with needStringMatch 1
-                        // cannot arise in this method.
+                        // A double-quoted string inside a meta tag stays in the tag.
                         if ((!isExpression && !isMetaTag))
                         {
                             components.Add(new DataFlexSourceLineComponent() { content = buffer, isLiteral = true });
@@ -164,10 +162,10 @@ namespace DataFlex
                         buffer += ch.ToString();
                     }
                 }
-                else if ((ch == '\"'))
+                else if ((ch == '\"') || (ch == '\''))
                 {
                     buffer += ch.ToString();
-                    needStringMatch = 2;
+                    needStringMatch = (ch == '\'') ? 1 : 2;
                     inString = true;
                     suspendWhitespace = true;
                 }
@@ -194,9 +192,8 @@ namespace DataFlex
                     {
                         buffer += ch.ToString();
                         isMetaTag = false;
-                        // The buffer is not reset after a meta tag, so following text is appended
-                        // to it and the tag's text reappears in the next component.
                         components.Add(new DataFlexSourceLineComponent() { content = buffer, isMetaTag = true });
+                        buffer = "";
                     }
                     else
                     {

@@ -82,7 +82,7 @@ namespace DataFlex
         {
             foreach (DataFlexTransaction openTran in TransactionStack)
             {
-                if(openTran.Type == DataFlexTransactionType.Transaction)
+                if(openTran.Type == DataFlexTransactionType.Begin_Transaction)
                 {
                     dfParser.AddErorrOrWarning(dfParser.Lines[(int)openTran.LineNumber], openTran.LineNumber, "Missing End_Transaction", false);
                 }
@@ -117,7 +117,7 @@ namespace DataFlex
                 
                 if (words[0].ToUpper().Equals("LOCAL"))
                 {
-                    if (dfParser.WarningFlags[(int)DataFlexLineReferenceWarning.Local])
+                    if (dfParser.WarningFlags[(int)WarningFlag.VariableLocal])
                     {
                         dfParser.AddErorrOrWarning(dfParser.Lines[(int)startLine], startLine, "LOCAL keyword deprecated", false);
                     }
@@ -173,7 +173,7 @@ namespace DataFlex
                     // true. From then on every name on the line is marked global.
                     if((forceGlobal) && !canForce)
                     {
-                        if (dfParser.WarningFlags[(int)DataFlexLineReferenceWarning.ForceGlobalWithoutGlobalVariable])
+                        if (dfParser.WarningFlags[(int)WarningFlag.GlobalVarWithoutKeyword])
                         {
                             dfParser.AddErorrOrWarning(dfParser.Lines[(int)startLine], startLine, "global variable declaration without Global_Variable keyword", false);
                         }
@@ -194,7 +194,7 @@ namespace DataFlex
                         type = type.Substring(0, type.Length - 2);
                         isArray = true;
                     }
-                    if (dfParser.WarningFlags[(int)DataFlexLineReferenceWarning.NonDFVariableNaming])
+                    if (dfParser.WarningFlags[(int)WarningFlag.VariableNameForType])
                     {
                         bool unknownType = false;
 
@@ -285,7 +285,7 @@ namespace DataFlex
 
                                 if (!allMatch)
                                 {
-                                    if (dfParser.WarningFlags[(int)DataFlexLineReferenceWarning.MethodDuplicateDetection])
+                                    if (dfParser.WarningFlags[(int)WarningFlag.DuplicateMethod])
                                     {
                                         dfParser.AddErorrOrWarning(dfParser.Lines[(int)source.LineNumber], source.LineNumber, "Duplicate Method Detected", false);;
                                     }
@@ -296,7 +296,7 @@ namespace DataFlex
                             // "Duplicate Method Name" warning is given.
                             if (!foundDuplicate)
                             {
-                                if (dfParser.WarningFlags[(int)DataFlexLineReferenceWarning.MethodDuplicateNameDetection])
+                                if (dfParser.WarningFlags[(int)WarningFlag.DuplicateMethodName])
                                 {
                                     dfParser.AddErorrOrWarning(dfParser.Lines[(int)source.LineNumber], source.LineNumber, "Duplicate Method Name Detected", false); ;
                                 }
@@ -814,7 +814,7 @@ namespace DataFlex
                 {
                     if (AmIChildOf(DataFlexCodeItemType.Command) == null)
                     {
-                        if (dfParser.WarningFlags[(int)DataFlexLineReferenceWarning.ExclamationOutsideCommand])
+                        if (dfParser.WarningFlags[(int)WarningFlag.ExclamationMarks])
                         {
                             dfParser.AddErorrOrWarning(dfLine, i, "Invalid use of exclamation outside of command", true);
                         }
@@ -1152,7 +1152,7 @@ namespace DataFlex
                                 break;
                             case "TYPE":
                                 dfLine.Indent = IndentMode.IndentAfter;
-                                if (dfParser.WarningFlags[(int)DataFlexLineReferenceWarning.TypeIsDeprecated])
+                                if (dfParser.WarningFlags[(int)WarningFlag.TypeVars])
                                 {
                                     dfParser.AddErorrOrWarning(dfLine, i, "TYPE variables deprecated - Use Struct instead", false);
                                 }
@@ -1200,7 +1200,7 @@ namespace DataFlex
                                 i = methodItemF.ParseMethod(i);
                                 HasDuplicateMethod(methodItemF);
 
-                                if (dfParser.WarningFlags[(int)DataFlexLineReferenceWarning.FunctionWithSameNameButDifferentReturnType])
+                                if (dfParser.WarningFlags[(int)WarningFlag.FunctionWithDifferentReturn])
                                 {
                                     if (AnyDuplicateFunctionWithDifferentReturn(methodItemF))
                                     {
@@ -1261,7 +1261,7 @@ namespace DataFlex
                                     }
                                     else
                                     {
-                                        if (parentTran.Type != DataFlexTransactionType.Transaction)
+                                        if (parentTran.Type != DataFlexTransactionType.Begin_Transaction)
                                         {
                                             dfParser.AddErorrOrWarning(dfLine, i, "Abort_Transaction not inside a Begin/End Transaction", true);
                                         }
@@ -1403,7 +1403,7 @@ namespace DataFlex
                                 switch (ItemType)
                                 {
                                     case DataFlexCodeItemType.Loop:
-                                        if (dfParser.WarningFlags[(int)DataFlexLineReferenceWarning.LoopWithEnd])
+                                        if (dfParser.WarningFlags[(int)WarningFlag.EndUsedForLoop])
                                         {
                                             dfParser.AddErorrOrWarning(dfLine, i, "End used for Loop", false);
                                         }
@@ -1561,7 +1561,7 @@ namespace DataFlex
 
                                     if(method.Type == DataFlexMethodType.Function)
                                     {
-                                        if(dfParser.WarningFlags[(int)DataFlexLineReferenceWarning.FunctionEndsWithEndProcedure])
+                                        if(dfParser.WarningFlags[(int)WarningFlag.FunctionEndsWithEndProcedure])
                                         {
                                             dfParser.AddErorrOrWarning(dfLine, i, "Function ends with End_Procedure", false);
                                         }
@@ -1606,7 +1606,7 @@ namespace DataFlex
                                     // the forward check or the length check.
                                     if ((method.Type == DataFlexMethodType.Procedure) || (method.Type == DataFlexMethodType.Procedure_Set))
                                     {
-                                        if (dfParser.WarningFlags[(int)DataFlexLineReferenceWarning.ProcedureEndsWithEndFunction])
+                                        if (dfParser.WarningFlags[(int)WarningFlag.ProcedureEndsWithEndFunction])
                                         {
                                             dfParser.AddErorrOrWarning(dfLine, i, "Procedure ends with End_Function", false);
                                         }
@@ -1615,7 +1615,7 @@ namespace DataFlex
                                     {
                                         if(!method.HasFunctionReturnAtEnd())
                                         {
-                                            if (dfParser.WarningFlags[(int)DataFlexLineReferenceWarning.FunctionWithoutFunctionReturn])
+                                            if (dfParser.WarningFlags[(int)WarningFlag.FunctionWithoutFunctionReturn])
                                             {
                                                 dfParser.AddErorrOrWarning(dfLine, i, "Function without Function_Return", false);
                                             }
@@ -1638,7 +1638,7 @@ namespace DataFlex
                                 {
                                     if ((methodItemRet.Type == DataFlexMethodType.Procedure) || (methodItemRet.Type == DataFlexMethodType.Procedure_Set))
                                     {
-                                        if (dfParser.WarningFlags[(int)DataFlexLineReferenceWarning.FunctionReturnInsideProcedure])
+                                        if (dfParser.WarningFlags[(int)WarningFlag.FunctionReturnInsideProcedure])
                                         {
                                             dfParser.AddErorrOrWarning(dfLine, i, "Function_Return inside Procedure", false);
                                         }
@@ -1657,7 +1657,7 @@ namespace DataFlex
                                 {
                                     if (methodItemRetP.Type == DataFlexMethodType.Function)
                                     {
-                                        if (dfParser.WarningFlags[(int)DataFlexLineReferenceWarning.ProcedureReturnInsideFunction])
+                                        if (dfParser.WarningFlags[(int)WarningFlag.ProcedureReturnInsideFunction])
                                         {
                                             dfParser.AddErorrOrWarning(dfLine, i, "Procedure_Return inside Function", false);
                                         }

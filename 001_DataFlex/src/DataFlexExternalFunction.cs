@@ -67,7 +67,7 @@ namespace DataFlex
                     string paramName = words[pos];
                     bool paramByRef = false;
                     #region check param name
-                    if (dfParser.WarningFlags[(int)DataFlexWarningFlags.NamingConvention])
+                    if (dfParser.WarningFlags[(int)WarningFlag.VariableNameForType])
                     {
                         bool isArray = false;
                         //check for array param naming

@@ -86,7 +86,8 @@ namespace DataFlex
         }
 
         /// <summary>
-        /// Reports a constructor method that reached its end, matched on the name in any case.
+        /// Reports a constructor method that reached its end without Forward Send, matched on the
+        /// name in any case.
         /// </summary>
         public void CheckAtEnd(long startLine)
         {
@@ -96,7 +97,8 @@ namespace DataFlex
             {
                 case "CONSTRUCT_OBJECT":
                 case "END_CONSTRUCT_OBJECT":
-                    this.dfParser.AddErorrOrWarning(this.dfParser.Lines[(int)startLine], startLine, "Method without Forward Send", true);
+                    if (!this.Forwarded)
+                        this.dfParser.AddErorrOrWarning(this.dfParser.Lines[(int)startLine], startLine, "Method without Forward Send", true);
                     break;
                 default:
                   break;

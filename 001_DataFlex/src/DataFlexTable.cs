@@ -38,10 +38,9 @@ namespace DataFlex
             }
             else if (thisWords.Count() > 2)
             {
-                if (thisWords[1].ToUpper().Equals("AS"))
+                if (thisWords[2].ToUpper().Equals("AS"))
                 {
-                    // This is always true here, so a three-word AS line reads past the end.
-                    if (thisWords.Count() > 2)
+                    if (thisWords.Count() > 3)
                     {
                         this.RootName = thisWords[1];
                         this.TableName = thisWords[3];

@@ -31,7 +31,7 @@ namespace DataFlex
 			try
 			{
 				var sysQuery = from sys in sysList
-							   where sys.CurrentVersion == versionWanted
+							   where sys.ShortVersion == versionWanted
 							   select sys;
 
 				if (sysQuery.Count() > 0)

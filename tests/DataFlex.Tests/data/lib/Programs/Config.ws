@@ -1,0 +1,4 @@
+[Workspace]
+Home=..\
+AppSrcPath=AppSrc
+BitmapPath=Bitmaps
