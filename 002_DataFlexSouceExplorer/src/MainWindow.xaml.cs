@@ -53,6 +53,27 @@ namespace DataFlexSouceExplorer
         public ICSharpCode.AvalonEdit.Folding.FoldingManager foldingManager = null;
         #endregion
 
+        public MainWindow()
+        {
+            InitializeComponent();
+            thisWindow = this;
+
+            viewModel = new MainWindowViewModel();
+            this.DataContext = viewModel;
+
+            cl = new VDFCompiler();
+            cl.OnBeginCompile += Cl_OnBeginCompile;
+            cl.OnEndCompile += Cl_OnEndCompile;
+            cl.OnCompileMessage += Cl_OnCompileMessage;
+            cl.OnCriticalError += Cl_OnCriticalError;
+            cl.OnCompileWarning += Cl_OnCompileWarning;
+            cl.OnCompileError += Cl_OnCompileError;
+            viewModel.compilerEnabled = true;
+
+            this.Loaded += MainWindow_Loaded;
+            this.Closing += MainWindow_Closing;
+        }
+
         /// <summary>
         /// Recent workspaces are stored in the settings as a JSON array string. An empty setting or
         /// a null result keeps the view model's default list.
@@ -194,10 +215,10 @@ namespace DataFlexSouceExplorer
                 return "";
             }
 
-            int startpos = curpos;
+            int startpos = curpos - 1;
 
-            // Scans backwards from the caret to the first whitespace or opening bracket. If the
-            // caret sits past the last character, the first pass breaks at once.
+            // Scans backwards from the character before the caret to the first whitespace or
+            // opening bracket, so a caret just after a word still finds that word.
             for(; startpos >= 0; startpos--)
             {
                 if(startpos>=fulltext.Length)
@@ -229,8 +250,6 @@ namespace DataFlexSouceExplorer
                 }
             }
 
-            // This happens when the caret is at the very end of the text: startpos became Length +
-            // 1 while endpos stayed at Length. The result is then the empty string.
             if (startpos > endpos)
             {
                 return "";
@@ -318,7 +337,7 @@ namespace DataFlexSouceExplorer
                 try
                 {
                     var image = new System.Windows.Controls.Image();
-                    image.Source = new BitmapImage(new Uri("pack://application:,,/Images/" + imageName));
+                    image.Source = new BitmapImage(new Uri("pack://application:,,,/Images/" + imageName));
                     image.Width = 16;
                     image.Height = 16;
                     topPanel.Children.Add(image);
@@ -392,9 +411,6 @@ namespace DataFlexSouceExplorer
                     case DataFlexCodeItemType.Property:
                         imageName = "tree_prop20.png";
                         break;
-                    case DataFlexCodeItemType.Doc:
-                        imageName = "tree_doc20.png";
-                        break;
                     case DataFlexCodeItemType.Command:
                         imageName = "tree_command20.png";
                         break;
@@ -405,7 +421,7 @@ namespace DataFlexSouceExplorer
                         imageName = "tree_extfunc20.png";
                         break;
                     case DataFlexCodeItemType.IfElse:
-                    case DataFlexCodeItemType.SwitchCase:
+                    case DataFlexCodeItemType.Case:
                         imageName = "tree_ifelse20.png";
                         break;
                     case DataFlexCodeItemType.Image:
@@ -435,7 +451,7 @@ namespace DataFlexSouceExplorer
                     try
                     {
                         var image = new System.Windows.Controls.Image();
-                        image.Source = new BitmapImage(new Uri("pack://application:,,/Images/" + imageName));
+                        image.Source = new BitmapImage(new Uri("pack://application:,,,/Images/" + imageName));
                         image.Width = 16;
                         image.Height = 16;
                         topPanel.Children.Add(image);
@@ -469,7 +485,7 @@ namespace DataFlexSouceExplorer
             {
                 // Root items are those the parser marks as IsRootInFile for this path. An empty
                 // path, as in an untitled tab, matches no parsed item, so the tree stays empty.
-                var rootItems = MainWindow.thisWindow.viewModel.dfp.GetAllCodeItems(DataFlexCodeItemType.File).Where(ci => ci.sourceFilePath == filePath && ci.IsRootInFile == true).ToList();
+                var rootItems = MainWindow.thisWindow.viewModel.dfp.GetAllCodeItems(DataFlexCodeItemType.Any).Where(ci => ci.sourceFilePath == filePath && ci.IsRootInFile == true).ToList();
 
                 AddItemsToCodeExplorer(filePath, MainWindow.thisWindow.viewModel.dfp, this.CodeExplorerTree.Items, rootItems);
             }
@@ -953,6 +969,31 @@ namespace DataFlexSouceExplorer
                 sourceLineComponents.Text += c.content + "\r\n";
                 
             }
+        }
+
+        /// <summary>
+        /// Shows a code item in the right-hand panel: its first line as ShowDataForLine does, then
+        /// the panel for its kind, its parameters and variables, and its comments and meta tags.
+        /// </summary>
+        public void ShowDataForItem(DataFlexCodeItem item)
+        {
+            ShowDataForLine(item.dfParser.Lines[(int)item.LineNumber]);
+            this.ItemShownRight = item;
+
+            IncludeFile_Method.Visibility = (item.ItemType == DataFlexCodeItemType.Method) ? Visibility.Visible : Visibility.Collapsed;
+            IncludeFile_Class.Visibility = (item.ItemType == DataFlexCodeItemType.Class) ? Visibility.Visible : Visibility.Collapsed;
+            IncludeFile_Object.Visibility = (item.ItemType == DataFlexCodeItemType.Object) ? Visibility.Visible : Visibility.Collapsed;
+            IncludeFile_Properties.Visibility = (item.ItemType == DataFlexCodeItemType.Property) ? Visibility.Visible : Visibility.Collapsed;
+            IncludeFile_Table.Visibility = (item.ItemType == DataFlexCodeItemType.Table) ? Visibility.Visible : Visibility.Collapsed;
+            IncludeFile_Transaction.Visibility = (item.ItemType == DataFlexCodeItemType.Transaction) ? Visibility.Visible : Visibility.Collapsed;
+
+            DataFlexMethod method = item as DataFlexMethod;
+            MethodParamsList.ItemsSource = (method != null) ? method.Parameters : null;
+            VariablesList.ItemsSource = item.Variables;
+
+            priorCommentsTB.Text = string.Join("\r\n", item.priorComments);
+            xmlCommentsTB.Text = string.Join("\r\n", item.XmlComments);
+            MetaDataTB.Text = string.Join("\r\n", item.MetaTagLines);
         }
 
         /// <summary>
@@ -1600,7 +1641,7 @@ namespace DataFlexSouceExplorer
                 if(item1 != null)
                 {
                     // Find last item with lower lin number
-                    var items = thisWindow.viewModel.dfp.GetAllCodeItems(DataFlexCodeItemType.File).Where(dfpc => dfpc.sourceFilePath == LoadedFilePath && dfpc.sourceLineNumber <= linenum).OrderByDescending(dfpc => dfpc.sourceLineNumber).Take(1);
+                    var items = thisWindow.viewModel.dfp.GetAllCodeItems(DataFlexCodeItemType.Any).Where(dfpc => dfpc.sourceFilePath == LoadedFilePath && dfpc.sourceLineNumber <= linenum).OrderByDescending(dfpc => dfpc.sourceLineNumber).Take(1);
 
                     if(items != null)
                     {
@@ -2394,12 +2435,12 @@ namespace DataFlexSouceExplorer
         }
 
         /// <summary>
-        /// The File item type is excluded, so nothing is listed for it. The rest are listed sorted
+        /// The Any item type is excluded, so nothing is listed for it. The rest are listed sorted
         /// by Title.
         /// </summary>
         public void RequestFind(FindViewModel vm)
         {
-            if(vm.SelectedCodeItemType.CodeItemType == DataFlexCodeItemType.File)
+            if(vm.SelectedCodeItemType.CodeItemType == DataFlexCodeItemType.Any)
             {
                 return;
             }

@@ -10,7 +10,7 @@ using DataFlex;
 
 namespace DataFlexSouceExplorer {
     #region ViewModels
-    public class MainWindowViewModel : BaseViewModel {
+    public class MainWindowViewModel : ViewModelBase {
 
         public DataFlexParser dfp;
 
@@ -48,7 +48,7 @@ namespace DataFlexSouceExplorer {
             set
             {
                 _dependencies = value;
-                OnPropertyChanged("Dependencies");
+                RaisePropertyChanged("Dependencies");
             }
         }
 
@@ -59,7 +59,7 @@ namespace DataFlexSouceExplorer {
             set
             {
                 _constants = value;
-                OnPropertyChanged("Constants");
+                RaisePropertyChanged("Constants");
             }
         }
 
@@ -70,7 +70,7 @@ namespace DataFlexSouceExplorer {
             set
             {
                 _dependenciesDetails = value;
-                OnPropertyChanged("DependenciesDetails");
+                RaisePropertyChanged("DependenciesDetails");
             }
         }
 
@@ -241,13 +241,13 @@ namespace DataFlexSouceExplorer {
             if (!dfws.Opened)
             {
                 // Menus are refreshed on failure too, because dfws has already changed.
-                this.OnPropertyChanged("WorkspaceProjectsMenuItems");
-                this.OnPropertyChanged("HasWorkspaceProjectsMenuItems");
+                this.RaisePropertyChanged("WorkspaceProjectsMenuItems");
+                this.RaisePropertyChanged("HasWorkspaceProjectsMenuItems");
                 return false;
             }
 
-            this.OnPropertyChanged("WorkspaceProjectsMenuItems");
-            this.OnPropertyChanged("HasWorkspaceProjectsMenuItems");
+            this.RaisePropertyChanged("WorkspaceProjectsMenuItems");
+            this.RaisePropertyChanged("HasWorkspaceProjectsMenuItems");
 
             return true;
         }
@@ -280,7 +280,7 @@ namespace DataFlexSouceExplorer {
             set
             {
                 SetField(ref _recentWorkspaces, value, "RecentWorkspaces");
-                OnPropertyChanged("RecentWorkspacesMenuItems");
+                RaisePropertyChanged("RecentWorkspacesMenuItems");
             }
         }
 
@@ -354,8 +354,8 @@ namespace DataFlexSouceExplorer {
                 Dependencies.Clear();
             }
             
-            this.OnPropertyChanged("ReferenceLines");
-            this.OnPropertyChanged("ReferenceKeyword");
+            this.RaisePropertyChanged("ReferenceLines");
+            this.RaisePropertyChanged("ReferenceKeyword");
         }
 
         public void ShowReferences(string refval)
@@ -383,8 +383,8 @@ namespace DataFlexSouceExplorer {
             }
             
             
-            this.OnPropertyChanged("ReferenceLines");
-            this.OnPropertyChanged("ReferenceKeyword");
+            this.RaisePropertyChanged("ReferenceLines");
+            this.RaisePropertyChanged("ReferenceKeyword");
         }
 
         public void SaveSettings()
@@ -413,8 +413,8 @@ namespace DataFlexSouceExplorer {
             // Newest entry goes first, so the list runs most recent to oldest.
             RecentWorkspaces.Insert(0, wsfilepath);
 
-            this.OnPropertyChanged("RecentWorkspacesMenuItems");
-            this.OnPropertyChanged("RecentWorkspaces");
+            this.RaisePropertyChanged("RecentWorkspacesMenuItems");
+            this.RaisePropertyChanged("RecentWorkspaces");
         }
 
 

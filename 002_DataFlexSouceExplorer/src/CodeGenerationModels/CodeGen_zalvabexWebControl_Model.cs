@@ -1,8 +1,6 @@
 using DataFlexSouceExplorer.Properties;
 using System.Windows;
 using System.Windows.Controls;
-using Core;
-using DataFlexSouceExplorer.classVisitors;
 
 namespace DataFlexSouceExplorer.CodeGenerationModels
 {
