@@ -1237,7 +1237,7 @@ namespace DataFlexSouceExplorer
                 string jsFolder = "";
                 bool workspaceOpen = false;
 
-                if(viewModel.dfws.Opened == true)
+                if(viewModel.dfws?.Opened == true)
                 {
                     // Workspace Open
                     workspaceOpen = true;
@@ -1820,7 +1820,7 @@ namespace DataFlexSouceExplorer
                 string wspath = "";
                 bool workspaceOpen = false;
 
-                if (viewModel.dfws.Opened == true)
+                if (viewModel.dfws?.Opened == true)
                 {
                     // Workspace Open
                     workspaceOpen = true;
