@@ -47,7 +47,7 @@ namespace DataFlexSouceExplorer
 
             if (e.Args.Length > 0)
             {
-                WorkspaceFilePath = e.Args[0];
+                WorkspaceFilePath = System.IO.Path.GetFullPath(e.Args[0]);
             }
         }
     }

@@ -537,7 +537,7 @@ namespace DataFlexSouceExplorer
                         def = HighlightingManager.Instance.GetDefinition("C#");
                         break;
                     case ".C":
-                        def = HighlightingManager.Instance.GetDefinition("C");
+                        def = HighlightingManager.Instance.GetDefinition("C++");
                         break;
                     case ".JS":
                         def = HighlightingManager.Instance.GetDefinition("JavaScript");
@@ -1979,7 +1979,10 @@ namespace DataFlexSouceExplorer
         public void InstallDataFlexFoldingManagerInCurrentEditor()
         {
             TextEditor tedit = currentEditor();
-            InstallDataFlexFoldingManager(tedit);
+            if (tedit != null)
+            {
+                InstallDataFlexFoldingManager(tedit);
+            }
 
         }
         /// <summary>

@@ -36,6 +36,11 @@ namespace DataFlexSouceExplorer {
                 {
                     MainWindow.thisWindow.UninstallFoldingManager();
                 }
+                else if (value && MainWindow.thisWindow != null)
+                {
+                    MainWindow.thisWindow.UninstallFoldingManager();
+                    MainWindow.thisWindow.InstallDataFlexFoldingManagerInCurrentEditor();
+                }
             }
         }
 
@@ -315,6 +320,7 @@ namespace DataFlexSouceExplorer {
                 {
                     case "UTF-8": DefaultEncoding = System.Text.Encoding.UTF8; break;
                     case "ASCII": DefaultEncoding = System.Text.Encoding.ASCII; break;
+                    case "OEM": DefaultEncoding = System.Text.Encoding.GetEncoding(System.Globalization.CultureInfo.CurrentCulture.TextInfo.OEMCodePage); break;
                     case "Unicode": DefaultEncoding = System.Text.Encoding.Unicode; break;
                     case "UTF-32": DefaultEncoding = System.Text.Encoding.UTF32; break;
                     case "UTF-7": DefaultEncoding = System.Text.Encoding.UTF7; break;

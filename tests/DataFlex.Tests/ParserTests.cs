@@ -87,7 +87,7 @@ namespace DataFlex.Tests
                 Directory.CreateDirectory("E:/Playground");
                 new DataFlexSourceDoc().GenerateDoc(parser);
                 var html = File.ReadAllText(@"E:\Playground\foo.htm");
-                Assert.Contains("Class: cOrder\n", html);
+                Assert.Contains("Class: cOrder" + Environment.NewLine, html);
                 Assert.Contains("Superclass: cOrderBase", html);
                 Assert.Contains("ShowOrder<br/>", html);
             }
