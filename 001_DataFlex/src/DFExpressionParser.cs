@@ -83,8 +83,7 @@ namespace DataFlex
         }
         /// <summary>
         /// Sets eofOp to the index of the operator's last character, so a match at position 4 of
-        /// "MAX" leaves eofOp at 6. One-character operators are tested first, so "&lt;=" and
-        /// "&lt;&gt;" come back as "&lt;" alone.
+        /// "MAX" leaves eofOp at 6. "&lt;=", "&gt;=" and "&lt;&gt;" come back as one operator.
         /// </summary>
         private bool IsOperatorAtPosition()
         {
@@ -94,6 +93,11 @@ namespace DataFlex
             if ((allOp.Contains(b1)))
             {
                 eofOp = parsePosition;
+                string b2 = (ExpressionText.Length > (parsePosition + 1)) ? ExpressionText.Substring(parsePosition, 2) : "";
+                if ((b2 == "<=") || (b2 == ">=") || (b2 == "<>"))
+                {
+                    eofOp = parsePosition + 1;
+                }
                 return true;
             }
             else
@@ -104,7 +108,7 @@ namespace DataFlex
                     // Trim lets "OR" match with a leading or trailing blank, and ToUpper lets it
                     // match in any case; inside a word such as "ORDER" it does not match.
                     string s = b1.Trim().ToUpper();
-                    if((s == "<=") || (s == ">=") || ((s == "OR") && IsWordOperatorAt(2)))
+                    if((s == "OR") && IsWordOperatorAt(2))
                     {
                         eofOp = parsePosition + 1;
                         return true;
@@ -126,8 +130,8 @@ namespace DataFlex
 
         /// <summary>
         /// Reads one token from parsePosition and leaves it in parsedValue with the val* flags.
-        /// Returns false only when called at or past the end; a token that runs to the end still
-        /// returns true.
+        /// Returns false when no token is left, blanks at the end included; a token that runs to
+        /// the end still returns true.
         /// </summary>
         private bool getNext()
         {
@@ -150,7 +154,7 @@ namespace DataFlex
                 {
                     bEoEx = true;
                     foundValue = true;
-                    return true;
+                    return (parsedValue.Length > 0);
                 }
                 // Within a quoted string every character, including brackets, operators and
                 // blanks, joins the token until the matching quote.
@@ -279,7 +283,7 @@ namespace DataFlex
         /// Recursive descent: an opening bracket recurses, and the recursion returns after
         /// consuming the first closing bracket. On return parsedValue holds that closer, which is
         /// checked against the opener, so "(a]" throws. A closer with no opener returns early, and
-        /// any text after it is not parsed.
+        /// Parse throws when any text follows it.
         /// </summary>
         private void ParseNext()
         {
@@ -338,6 +342,10 @@ namespace DataFlex
             this.bEoEx = false;
             this.parsePosition = 0;
             this.ParseNext();
+            if (this.valIsParen && this.getNext())
+            {
+                throw new Exception("Error in expression");
+            }
         }
     }
 }

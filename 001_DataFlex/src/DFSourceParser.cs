@@ -175,7 +175,7 @@ namespace DataFlex
                     {
                         buffer += ch.ToString();
                     }
-                    else if ((suspendWhitespace))
+                    else if ((suspendWhitespace) && !isExpression)
                     {
                         components.Add(new DataFlexSourceLineComponent() { content = buffer });
                         suspendWhitespace = false;
@@ -219,11 +219,12 @@ namespace DataFlex
                         buffer += ch.ToString();
                         if ((expressionBrackets == 0))
                         {
-                            // Emitted only when the outermost bracket closes; an expression still
-                            // open at end of line is neither emitted nor flushed below.
+                            // Emitted when the outermost bracket closes; an expression still open
+                            // at end of line is flushed below.
                             components.Add(new DataFlexSourceLineComponent() { content = buffer, isExpression = true });
                             buffer = "";
                             isExpression = false;
+                            suspendWhitespace = false;
                         }
                     }
                     else
@@ -273,10 +274,11 @@ namespace DataFlex
                 }
 
             }
-            // Flushes a trailing word that no blank followed, such as the last token of the line.
-            if (suspendWhitespace)
+            // Flushes a trailing word that no blank followed, such as the last token of the line,
+            // or an expression whose bracket was not closed.
+            if (suspendWhitespace || isExpression)
             {
-                components.Add(new DataFlexSourceLineComponent() { content = buffer });
+                components.Add(new DataFlexSourceLineComponent() { content = buffer, isExpression = isExpression });
                 buffer = "";
                 suspendWhitespace = false;
             }

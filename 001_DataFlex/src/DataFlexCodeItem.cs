@@ -109,6 +109,7 @@ namespace DataFlex
             string type = "";
             int nameIndex = 0;
             bool canForce = false;
+            bool typeIsArray = false;
 
             string[] words = dfParser.Lines[(int)startLine].GetLineWords;
             // An empty line adds nothing and reports nothing.
@@ -123,8 +124,8 @@ namespace DataFlex
                     }
 
                     // At least three words are needed: the keyword, the type and one name. If
-                    // there are fewer, the error is reported, but nameIndex stays 0 and type stays
-                    // empty, so the loop below still runs over the words that are there.
+                    // there are fewer, the error is reported and type stays empty, so no variable
+                    // is added.
                     if (words.Count() > 2)
                     {
                         nameIndex = 2;
@@ -152,8 +153,7 @@ namespace DataFlex
                     }
                     else
                     {
-                        // A bare type also needs at least one name after it. With only one word,
-                        // the type word itself is read as a name under an empty type.
+                        // A bare type also needs at least one name after it.
                         if (words.Count() > 1)
                         {
                             nameIndex = 1;
@@ -167,7 +167,7 @@ namespace DataFlex
                 }
 
                 // Handles a list of names such as "Integer a b c" and adds a, b and c.
-                while(nameIndex < words.Count())
+                while((type != "") && (nameIndex < words.Count()))
                 {
                     // The warning is raised only once per line, because canForce is then set to
                     // true. From then on every name on the line is marked global.
@@ -180,28 +180,32 @@ namespace DataFlex
                         canForce = true;
                     }
                     //Check for array indication
-                    bool isArray = false;
-                    // A separate "[]" word marks the next name as an array. If "[]" is the last
-                    // word, words[nameIndex] is past the end and throws. ParseLines catches that
-                    // and reports it as an exception.
+                    // An array type such as "Integer[]" holds for every name on the line.
+                    bool isArray = typeIsArray;
+                    // A separate "[]" word marks the next name as an array; as the last word it
+                    // is reported.
                     if (words[nameIndex] == "[]")
                     {
                         nameIndex++;
                         isArray = true;
+                        if (nameIndex >= words.Count())
+                        {
+                            dfParser.AddErorrOrWarning(dfParser.Lines[(int)startLine], startLine, "invalid variable declaration", true);
+                            break;
+                        }
                     }
                     else if ((type.Length > 1) && (type.Substring(type.Length-2) == "[]"))
                     {
                         type = type.Substring(0, type.Length - 2);
-                        isArray = true;
+                        isArray = typeIsArray = true;
                     }
                     if (dfParser.WarningFlags[(int)WarningFlag.VariableNameForType])
                     {
                         bool unknownType = false;
 
-                        // CheckVariableName is passed forceGlobal, not canForce. A Global_Variable
-                        // line parsed with forceGlobal false is therefore checked as if it were
-                        // local.
-                        if (!dfParser.CheckVariableName(words[nameIndex], forceGlobal, type, isArray, ref unknownType))
+                        // A Global_Variable line, or one that forceGlobal makes global, is checked
+                        // with the global naming rules.
+                        if (!dfParser.CheckVariableName(words[nameIndex], canForce, type, isArray, ref unknownType))
                         {
                             if (!unknownType)
                             {
@@ -1318,12 +1322,10 @@ namespace DataFlex
                                 break;
 
                             case "CASE":
-                                // This guard lets words[commandPointer+1] go out of range when
-                                // Case is the last word. The exception is caught below and
-                                // reported.
-                                if (words.Count() <= commandPointer)
+                                if (words.Count() <= commandPointer + 1)
                                 {
                                     dfParser.AddErorrOrWarning(dfLine, i, "invalid case", true);
+                                    i++;
                                     break;
                                 }
 

@@ -59,24 +59,24 @@ namespace DataFlex
             if (words.Count() > 4)
             {
                 int pos = 4;
-                while (words.Count() > pos && words[pos].ToUpper() != "RETURNS")
+                // A parameter needs two words, so a single word left over ends the loop and is
+                // reported below.
+                while (words.Count() > pos + 1 && words[pos].ToUpper() != "RETURNS")
                 {
-                    // Reads pos+1 before checking it exists, so an odd number of parameter words
-                    // throws an out-of-range exception here.
                     string paramType = words[pos + 1];
                     string paramName = words[pos];
                     bool paramByRef = false;
+                    bool isArray = false;
+                    //check for array param naming
+                    if ((paramType == "[]") && (words.Count() > pos + 2))
+                    {
+                        isArray = true;
+                        paramType = words[pos + 2];
+                        pos++;
+                    }
                     #region check param name
                     if (dfParser.WarningFlags[(int)WarningFlag.VariableNameForType])
                     {
-                        bool isArray = false;
-                        //check for array param naming
-                        if (paramType == "[]")
-                        {
-                            isArray = true;
-                            paramType = words[pos + 2];
-                            pos++;
-                        }
                         // A trailing "[]" on the name marks an array too; a name of one character
                         // is skipped because Substring needs two.
                         if (paramName.Length > 1 && paramName.Substring(paramName.Length - 2) == "[]")
@@ -96,11 +96,11 @@ namespace DataFlex
                     Parameters.Add(new DataFLexMethodParameter() { Name = paramType, Type = paramName, Byref = paramByRef });
                     pos += 2;
                 }
-                // After the loop, pos points at "Returns" or lies past the end; running out of
-                // words without Returns is reported as an error.
+                // After the loop, pos points at "Returns", at a word left over, or past the end;
+                // anything but Returns with its type is reported as an error.
                 if (words.Count() >= pos + 1)
                 {
-                    if (words[pos].ToUpper() == "RETURNS")
+                    if ((words[pos].ToUpper() == "RETURNS") && (words.Count() > pos + 1))
                     {
                         ReturnType = words[pos + 1];
                     }

@@ -325,8 +325,7 @@ namespace DataFlex
                             thisIsByRef = true;
                         }
 
-                        // May index past the end when BYREF is the last word on the line.
-                        if (thisWords[parameteriser] == "[]")
+                        if ((thisWords.Count() > parameteriser) && (thisWords[parameteriser] == "[]"))
                         {
                             parameteriser++;
                             thisIsArray = true;

@@ -119,13 +119,13 @@ namespace DataFlex
         public string VarName_UShort = "^us.*";
         public string VarName_GlobalUShort = "^gus.*";
         public string VarName_Decimal = "^d.*";
-        public string VarName_GlobalDecimal = "^gd*";
+        public string VarName_GlobalDecimal = "^gd.*";
         public string VarName_Currency = "^c.*";
         public string VarName_GlobalCurrency = "^gc.*";
         public string VarName_Char = "^c.*";
         public string VarName_GlobalChar = "^gc.*";
         public string VarName_Time = "^t.*";
-        public string VarName_GlobalTime = "^t.*";
+        public string VarName_GlobalTime = "^gt.*";
 
         public Regex VarNameReg_String;
         public Regex VarNameReg_GlobalString;
@@ -248,13 +248,13 @@ namespace DataFlex
             VarName_UShort = "^us.*";
             VarName_GlobalUShort = "^gus.*";
             VarName_Decimal = "^d.*";
-            VarName_GlobalDecimal = "^gd*";
+            VarName_GlobalDecimal = "^gd.*";
             VarName_Currency = "^c.*";
             VarName_GlobalCurrency = "^gc.*";
             VarName_Char = "^c.*";
             VarName_GlobalChar = "^gc.*";
             VarName_Time = "^t.*";
-            VarName_GlobalTime = "^t.*";
+            VarName_GlobalTime = "^gt.*";
 
 			// Index-addressed warning switches. Index 16 gates the recursive-include warning in
 			// AddSourceLine; 16 to 18 are off by default and all others are on.
@@ -1084,11 +1084,9 @@ namespace DataFlex
 				}
 				#endregion
 
-				if (firstword.ToUpper().Equals("USE") || firstword.ToUpper().Equals("#INCLUDE"))
+				// USE or #INCLUDE alone on the line names no file; the code tree reports it.
+				if ((firstword.ToUpper().Equals("USE") || firstword.ToUpper().Equals("#INCLUDE")) && (words.Count() > 1))
                 {
-                    // ElementAt(1) throws when USE or #INCLUDE stands alone on the line; nothing
-                    // here catches that, so the exception reaches the caller of AddSourceLine
-                    // (DoRead's catch, which stops reading that file).
                     string includeFile = words.ElementAt(1).Trim();
                     bool bParse = true;
                     if (SkipAllIncludes)

@@ -50,17 +50,17 @@ namespace DataFlex
                 this.PropertyType = thisWords[1];
             }
 
-            if (this.dfParser.WarningFlags[18])
+            if (this.dfParser.WarningFlags[18] && (thisWords.Count() > 2))
             {
                 bool isArray = false;
                 // "Property Integer[] ..." split into a separate "[]" word puts the name in the
                 // fourth word.
-                if (this.PropertyName == "[]")
+                if ((this.PropertyName == "[]") && (thisWords.Count() > 3))
                 {
                     isArray = true;
                     this.PropertyName = thisWords[3];
                 }
-                // Property names must start with 'p'; an empty name would throw here.
+                // Property names must start with 'p'.
                 if (this.PropertyName.Substring(0, 1).ToUpper() != "P")
                 {
                     this.dfParser.AddErorrOrWarning(this.dfParser.Lines[(int)startLine], startLine, this.PropertyType.ToUpper() + " property naming for " + this.PropertyName + " - should start with 'p'", false);

@@ -11,7 +11,7 @@ namespace DataFlex
     {
         private DataFlexParser dfParser;
 
-        public void GenerateDoc(DataFlexParser dfp)
+        public void GenerateDoc(DataFlexParser dfp, string filePath = @"E:\Playground\foo.htm")
         {
             dfParser = dfp;
             // The page is built in memory first and written to disk only once every tag has been
@@ -89,7 +89,7 @@ namespace DataFlex
                 htmlWriter.RenderEndTag();
             }
             // The file is overwritten on every run.
-            File.WriteAllText(@"E:\Playground\foo.htm", writer.ToString());
+            File.WriteAllText(filePath, writer.ToString());
         }
     }
 }

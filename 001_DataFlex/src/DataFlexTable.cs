@@ -71,8 +71,7 @@ namespace DataFlex
         {
             this.ItemType = DataFlexCodeItemType.Table;
             String[] thisWords = this.dfParser.Lines[(int)startLine].GetLineWords;
-            // This is never true for a non-empty line, so a one-word line reads past the end.
-            if (thisWords.Count() < 1)
+            if (thisWords.Count() < 2)
             {
                 dfParser.AddErorrOrWarning(this.dfParser.Lines[(int)startLine], startLine, "missing table name", true);
             }

@@ -63,11 +63,9 @@ namespace DataFlex
                     {
                         memberName = thisWords[1];
 
-                        // Checks for three words but reads the fourth, so exactly three words
-                        // index past the end.
-                        if (thisWords.Count() > 2)
+                        if (thisWords.Count() > 3)
                         {
-                            // With only two words, nothing is added and no error is reported.
+                            // With only two or three words, nothing is added and no error is reported.
                             memberType = thisWords[3];
                             this.Members.Add(new DataFlexStructMember() { MemberName = memberName, MemberType = memberType });
 

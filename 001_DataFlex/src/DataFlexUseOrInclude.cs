@@ -54,6 +54,11 @@ namespace DataFlex
             {
                 this.Type = DataFlexUseOrIncludeType.INCLUDE;
             }
+            if (thisWords.Length < 2)
+            {
+                dfParser.AddErorrOrWarning(this.dfParser.Lines[(int)startLine], startLine, "missing file name", true);
+                return (startLine + 1);
+            }
             String filename = thisWords[1];
             // Quotes around the name are removed.
             filename = filename.Trim('"');

@@ -35,12 +35,13 @@ namespace DataFlexSouceExplorer
 
             // Analyze the BOM
             if (bom[0] == 0x2b && bom[1] == 0x2f && bom[2] == 0x76) return System.Text.Encoding.UTF7;
-            // The UTF-16LE test must stay after the three-byte checks, and because it runs first,
-            // a UTF-32LE BOM (FF FE 00 00) is reported as UTF-16LE.
+            // The UTF-16LE test must stay after the three-byte checks and the UTF-32LE check, whose
+            // BOM (FF FE 00 00) starts like the UTF-16LE one.
             if (bom[0] == 0xef && bom[1] == 0xbb && bom[2] == 0xbf) return System.Text.Encoding.UTF8;
+            if (bom[0] == 0xff && bom[1] == 0xfe && bom[2] == 0 && bom[3] == 0) return System.Text.Encoding.UTF32; //UTF-32LE
             if (bom[0] == 0xff && bom[1] == 0xfe) return System.Text.Encoding.Unicode; //UTF-16LE
             if (bom[0] == 0xfe && bom[1] == 0xff) return System.Text.Encoding.BigEndianUnicode; //UTF-16BE
-            if (bom[0] == 0 && bom[1] == 0 && bom[2] == 0xfe && bom[3] == 0xff) return System.Text.Encoding.UTF32;
+            if (bom[0] == 0 && bom[1] == 0 && bom[2] == 0xfe && bom[3] == 0xff) return new System.Text.UTF32Encoding(true, true); //UTF-32BE
             // Without a BOM, the system ANSI code page is assumed.
             return System.Text.Encoding.Default;
         }

@@ -572,7 +572,8 @@ namespace DataFlexSouceExplorer
             TextEditor ted = currentEditor();
             if(ted != null)
             {
-                // A handler is added every time ShowFile runs for a tab that has an editor.
+                // The handler is removed first, so ShowFile never adds it twice to an editor.
+                ted.TextArea.Caret.PositionChanged -= Caret_PositionChanged;
                 ted.TextArea.Caret.PositionChanged += Caret_PositionChanged;
             }
 
@@ -812,9 +813,7 @@ namespace DataFlexSouceExplorer
             }
             catch(Exception ex)
             {
-                // Any failure during the parse ends here, and the output pane gets no message
-                // about it.
-                string abde = ex.Message;
+                MessageBox.Show(ex.Message);
             }
 
             
@@ -1077,7 +1076,7 @@ namespace DataFlexSouceExplorer
                 }
                 catch (Exception ex)
                 {
-
+                    MessageBox.Show(ex.Message);
                 }
             }
 
@@ -2236,6 +2235,7 @@ namespace DataFlexSouceExplorer
                 catch (Exception ex)
                 {
                     viewModel.prjInCompile = null;
+                    AddOutputText(ex.Message);
                 }
             }
         }
@@ -2618,6 +2618,7 @@ namespace DataFlexSouceExplorer
                     snippet.Elements.Add(new SnippetTextElement { Text = "Loop" });
 
                     snippet.Insert(te.TextArea);
+                    e.Handled = true;
 
                 }
 
@@ -2658,6 +2659,7 @@ namespace DataFlexSouceExplorer
                     snippet.Elements.Add(new SnippetTextElement { Text = "End_Class // " });
                     snippet.Elements.Add(new SnippetBoundElement { TargetElement = namevarElem });
                     snippet.Insert(te.TextArea);
+                    e.Handled = true;
                 }
 
                 if (sval.ToUpper() == "OBJECT")
@@ -2676,6 +2678,7 @@ namespace DataFlexSouceExplorer
                     snippet.Elements.Add(new SnippetTextElement { Text = "End_Object // " });
                     snippet.Elements.Add(new SnippetBoundElement { TargetElement = namevarElem });
                     snippet.Insert(te.TextArea);
+                    e.Handled = true;
 
                 }
 
@@ -2692,6 +2695,7 @@ namespace DataFlexSouceExplorer
                     snippet.Elements.Add(new SnippetTextElement { Text = "\n" });
                     snippet.Elements.Add(new SnippetCaretElement());
                     snippet.Insert(te.TextArea);
+                    e.Handled = true;
                 }
 
                 if (sval.ToUpper() == "PROCEDURE")
@@ -2712,6 +2716,7 @@ namespace DataFlexSouceExplorer
                     snippet.Elements.Add(new SnippetTextElement { Text = "End_Procedure // " });
                     snippet.Elements.Add(new SnippetBoundElement { TargetElement = namevarElem });
                     snippet.Insert(te.TextArea);
+                    e.Handled = true;
 
                 }
 
@@ -2748,6 +2753,7 @@ namespace DataFlexSouceExplorer
                     
 
                     snippet.Insert(te.TextArea);
+                    e.Handled = true;
 
                 }
             }
@@ -2905,7 +2911,14 @@ namespace DataFlexSouceExplorer
             DataFlexCodeItem dfci = tvitem.Tag as DataFlexCodeItem;
             if (dfci != null)
             {
-                Clipboard.SetText(HandlebarsDotNet.Handlebars.Compile(File.ReadAllText(@"e:\backup\classtemplate.txt"))(dfci));
+                try
+                {
+                    Clipboard.SetText(HandlebarsDotNet.Handlebars.Compile(File.ReadAllText(@"e:\backup\classtemplate.txt"))(dfci));
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show(ex.Message);
+                }
             }
         }
 
@@ -2922,13 +2935,14 @@ namespace DataFlexSouceExplorer
             if(LineShownRight != null)
             {
                 // IndexOf finds the line by reference in the parser's combined list. The step
-                // stops at the first line here and at the last line in NextLineBtn_Click.
+                // stops at the first line here and at the last line in NextLineBtn_Click. A line
+                // from an earlier parse is not found, and the first line is shown.
                 int indx = lines.IndexOf(LineShownRight);
                 if(indx > 0)
                 {
                     indx--;
                 }
-                ShowDataForLine(lines.ElementAt(indx));
+                ShowDataForLine(lines.ElementAt(Math.Max(indx, 0)));
             }
             else
             {

@@ -116,6 +116,12 @@ namespace DataFlex
 
                 RegistryKey _regKey;
                 _regKey = Registry.LocalMachine.OpenSubKey(this.RootRegKey);
+                // A version from 20.0 on may be registered only under the native 64-bit root.
+                if ((_regKey == null) && this.Has64bit)
+                {
+                    this.RootRegKey = @"Software\Data Access Worldwide\DataFlex\" + version;
+                    _regKey = Registry.LocalMachine.OpenSubKey(this.RootRegKey);
+                }
                 // A missing root key leaves Installed false. Values that are missing or not
                 // strings come back null.
                 if (_regKey != null)
@@ -123,6 +129,7 @@ namespace DataFlex
                     this.CurrentVersion = (string)_regKey.GetValue("CurrentVersion");
                     this.CurrentVersionDescription = (string)_regKey.GetValue("CurrentVersionDescription");
                     this.InstalledLanguage = (string)_regKey.GetValue("Installed Language");
+                    _regKey.Close();
 
                     // If the Defaults, DFComp or Workspaces subkey is missing, the call throws and
                     // lands in the catch, so Installed stays false.
@@ -130,13 +137,16 @@ namespace DataFlex
                     this.dbAdminMode = (string)_regKey.GetValue("dbAdminMode");
                     this.DFPath = (string)_regKey.GetValue("DFPath");
                     this.VDFRootDir = (string)_regKey.GetValue("VDFRootDir");
+                    _regKey.Close();
 
                     _regKey = Registry.LocalMachine.OpenSubKey(this.RootRegKey + @"\DFComp");
                     this.MakePath = (string)_regKey.GetValue("MakePath");
+                    _regKey.Close();
 
                     _regKey = Registry.LocalMachine.OpenSubKey(this.RootRegKey + @"\Workspaces");
                     this.SystemDFPath = (string)_regKey.GetValue("SystemDFPath");
                     this.SystemMakePath = (string)_regKey.GetValue("SystemMakePath");
+                    _regKey.Close();
 
                     string webAppsPath = this.RootRegKey + @"\WebApp Server\Web Applications";
                     RegistryKey regKeyWebApps = Registry.LocalMachine.OpenSubKey(webAppsPath);
@@ -153,9 +163,11 @@ namespace DataFlex
                             if (regKeyWebApp != null)
                             {
                                 webApp.ProgramPath = (string)regKeyWebApp.GetValue("ProgramPath");
+                                regKeyWebApp.Close();
                             }
                             this.WebAppServer.WebApplications.Add(webApp);
                         }
+                        regKeyWebApps.Close();
 
                     }
 
@@ -195,8 +207,6 @@ namespace DataFlex
             {
             }
 
-            // This call also clears RootRegKey as a side effect.
-            this.RootRegKey = "";
             if (doubleVersion < 20.0)
             {
                 binsubFolder = Path.Combine(binpath, "bin");
@@ -255,9 +265,9 @@ namespace DataFlex
                                             {
                                                 // Subkey names that cannot be converted to a decimal
                                                 // number are skipped by the empty catch. The
-                                                // conversion uses the current culture, unlike the
-                                                // en-US parse in the constructor.
-                                                Decimal version = Convert.ToDecimal(versionKey);
+                                                // conversion uses en-US rules, like the parse in the
+                                                // constructor.
+                                                Decimal version = Convert.ToDecimal(versionKey, CultureInfo.GetCultureInfo("en-US"));
                                                 foundVersions.Add(new DataFlexSystemInfo(versionKey));
                                             }
                                             catch (Exception)
@@ -296,7 +306,7 @@ namespace DataFlex
                                         {
                                             try
                                             {
-                                                Decimal version = Convert.ToDecimal(versionKey);
+                                                Decimal version = Convert.ToDecimal(versionKey, CultureInfo.GetCultureInfo("en-US"));
                                                 foundVersions.Add(new DataFlexSystemInfo(versionKey));
                                             }
                                             catch (Exception)
@@ -335,7 +345,7 @@ namespace DataFlex
                                         {
                                             try
                                             {
-                                                Decimal version = Convert.ToDecimal(versionKey);
+                                                Decimal version = Convert.ToDecimal(versionKey, CultureInfo.GetCultureInfo("en-US"));
                                                 foundVersions.Add(new DataFlexSystemInfo(versionKey));
                                             }
                                             catch (Exception)

@@ -177,8 +177,6 @@ namespace DataFlex
 							libappsrcpaths = libappsrcpaths + libappsrcpaths2;
 						}
 					}
-					// don't put this inside the Opened if statement
-					lib.dfWorkspace.AddLibraryAppSrcPaths(ref libappsrcpaths);
 				}
 			}
 		}
@@ -545,9 +543,9 @@ namespace DataFlex
 					{
 						JsonSerializer pkgserializer = new JsonSerializer();
 
-						// A malformed packages.json is ignored and the empty config from Init is
-						// kept.
-						PackagesConfig = (WorkspacePackagesConfig)pkgserializer.Deserialize(pkgconfigfile, typeof(WorkspacePackagesConfig));
+						// A malformed or empty packages.json is ignored and the empty config from
+						// Init is kept.
+						PackagesConfig = (WorkspacePackagesConfig)pkgserializer.Deserialize(pkgconfigfile, typeof(WorkspacePackagesConfig)) ?? PackagesConfig;
 					}
 				}
 				catch (Exception)
@@ -574,9 +572,9 @@ namespace DataFlex
 					{
 						JsonSerializer szserializer = new JsonSerializer();
 
-						// A malformed szWorkspace.json likewise leaves the default config from
-						// Init.
-						this.AllaRoConfig = (WorkspaceAllaRoConfig)szserializer.Deserialize(szconfigfile, typeof(WorkspaceAllaRoConfig));
+						// A malformed or empty szWorkspace.json likewise leaves the default config
+						// from Init.
+						this.AllaRoConfig = (WorkspaceAllaRoConfig)szserializer.Deserialize(szconfigfile, typeof(WorkspaceAllaRoConfig)) ?? this.AllaRoConfig;
 					}
 				}
 				catch (Exception)

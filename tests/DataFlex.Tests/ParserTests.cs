@@ -41,9 +41,26 @@ namespace DataFlex.Tests
             Assert.Equal("Orders", table.Title);
             Assert.Equal("\"sql_orders\"", table.RootName);
 
+            // A separate "[]" word makes the parameter after it an array.
+            var function = (DataFlexExternalFunction)parser.GetAllCodeItems(DataFlexCodeItemType.ExternalFunction).Single();
+            Assert.Equal("iValues:Integer,iCount:Integer>Integer", string.Join(",", function.Parameters.Select(p => p.Name + ":" + p.Type)) + ">" + function.ReturnType);
+
             // Only the Construct_Object that does not Forward Send is reported.
             Assert.Equal(new[] { "Include file not found", "Method without Forward Send", "Method requires forward" }, parser.errorsAndWarnings.Select(e => e.errorMessage));
             Assert.All(parser.errorsAndWarnings.Skip(1), e => Assert.EndsWith("OrderBase.pkg", e.filePath));
+        }
+
+        [Fact]
+        public void DeclarationsMissingAWordAreReportedAsSyntaxErrors()
+        {
+            var parser = new DataFlexParser();
+            parser.CreateVarNameRegex();
+            parser.WarningFlags[(int)WarningFlag.VariableNameForType] = true;
+            Assert.True(parser.RequestParseFile(Path.Combine(SrcFolder, "Faults.pkg")));
+
+            // None of them ends in an exception, and the type member without its type is skipped.
+            Assert.Equal(new[] { "Invalid Syntax for External_Function", "Invalid Syntax for External_Function", "missing table name", "TYPE variables deprecated - Use Struct instead",
+                "invalid property declaration", "parameter without name", "INTEGER variable naming for " }, parser.errorsAndWarnings.Select(e => e.errorMessage));
         }
 
         [Fact]
@@ -61,10 +78,12 @@ namespace DataFlex.Tests
         }
 
         [Fact]
-        public void WordOperatorsStandOnlyBetweenNames()
+        public void OperatorsAreWholeTokensAndWordOperatorsStandOnlyBetweenNames()
         {
             var parts = new DataFlexExpression("(hoCommand and not bNotFound or nMinimum max 2)").Components.Select(c => c.content);
             Assert.Equal(new[] { "(", "hoCommand", "and", "not", "bNotFound", "or", "nMinimum", "max", "2", ")" }, parts);
+            parts = new DataFlexExpression("(nA <= 2 or nB >= nC or nA <> nB)").Components.Select(c => c.content);
+            Assert.Equal(new[] { "(", "nA", "<=", "2", "or", "nB", ">=", "nC", "or", "nA", "<>", "nB", ")" }, parts);
         }
 
         [Fact]
@@ -72,29 +91,21 @@ namespace DataFlex.Tests
         {
             Assert.Equal(new[] { "{ Visibility=Private }", "{ MethodType=Event }" }, "{ Visibility=Private } { MethodType=Event }".SplitSourceLine().Select(c => c.content));
             Assert.Equal(new[] { "Send", "Info_Box", "'Please call ShowOrder (now)'" }, "Send Info_Box 'Please call ShowOrder (now)'".SplitSourceLine().Select(c => c.content));
+            // A word that runs into a bracket, or a string inside brackets, keeps its expression whole.
+            Assert.Equal(new[] { "Move", "aNames[i + 1]", "to", "sName" }, "Move aNames[i + 1] to sName".SplitSourceLine().Select(c => c.content));
+            Assert.Equal(new[] { "Move", "(\"Order \" + sName)", "to", "sName" }, "Move (\"Order \" + sName) to sName".SplitSourceLine().Select(c => c.content));
         }
 
         [Fact]
         public void GenerateDocWritesClassesWithTheirPropertiesAndMethods()
         {
-            var parser = Parse("Order.src");
-            var current = Directory.GetCurrentDirectory();
-            try
-            {
-                // The page goes to the fixed path that the code names; under Mono (MONO_IOMAP) that
-                // is the relative folder E:/Playground, here in a working folder of the test's own.
-                Directory.SetCurrentDirectory(Directory.CreateDirectory(Path.Combine(SrcFolder, "..", "doc")).FullName);
-                Directory.CreateDirectory("E:/Playground");
-                new DataFlexSourceDoc().GenerateDoc(parser);
-                var html = File.ReadAllText(@"E:\Playground\foo.htm");
-                Assert.Contains("Class: cOrder" + Environment.NewLine, html);
-                Assert.Contains("Superclass: cOrderBase", html);
-                Assert.Contains("ShowOrder<br/>", html);
-            }
-            finally
-            {
-                Directory.SetCurrentDirectory(current);
-            }
+            // The caller chooses where the page goes.
+            var file = Path.Combine(SrcFolder, "..", "Order.htm");
+            new DataFlexSourceDoc().GenerateDoc(Parse("Order.src"), file);
+            var html = File.ReadAllText(file);
+            Assert.Contains("Class: cOrder" + Environment.NewLine, html);
+            Assert.Contains("Superclass: cOrderBase", html);
+            Assert.Contains("ShowOrder<br/>", html);
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -12,8 +13,9 @@ namespace DataFlex.Tests
         static readonly string DataFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data");
         static readonly string Sws = Path.Combine(DataFolder, "ws", "Orders.sws");
         const string VersionKey = @"Software\WOW6432Node\Data Access Worldwide\DataFlex\19.1";
+        const string Version64Key = @"Software\Data Access Worldwide\DataFlex\20.0";
 
-        // Installs DataFlex 19.1 in a temporary Mono registry, never the machine's.
+        // Installs DataFlex 19.1 and 20.0 in a temporary Mono registry, never the machine's.
         static WorkspaceTests()
         {
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()));
@@ -21,6 +23,10 @@ namespace DataFlex.Tests
             Registry.LocalMachine.CreateSubKey(VersionKey + @"\Defaults").SetValue("VDFRootDir", @"C:\DataFlex 19.1\");
             Registry.LocalMachine.CreateSubKey(VersionKey + @"\DFComp").SetValue("MakePath", @"C:\DataFlex 19.1\Pkg");
             Registry.LocalMachine.CreateSubKey(VersionKey + @"\Workspaces").SetValue("SystemMakePath", @"C:\DataFlex 19.1\Pkg");
+            // DataFlex 20.0 only under the native 64-bit root.
+            Registry.LocalMachine.CreateSubKey(Version64Key + @"\Defaults").SetValue("VDFRootDir", @"C:\DataFlex 20.0\");
+            Registry.LocalMachine.CreateSubKey(Version64Key + @"\DFComp");
+            Registry.LocalMachine.CreateSubKey(Version64Key + @"\Workspaces");
             WriteFilelist(Path.Combine(DataFolder, "ws", "data", "filelist.cfg"), new[] { "Customer", "Customers", "CUSTOMER" }, null, new[] { "OrderHea", "Order header", "ORDERHEA" });
         }
 
@@ -64,6 +70,8 @@ namespace DataFlex.Tests
             Assert.Equal(new[] { "1:Customer:Customers:CUSTOMER", "3:OrderHea:Order header:ORDERHEA" }, ws.fileList.Entries.Select(e => e.EntryNumber + ":" + e.FileName + ":" + e.Description + ":" + e.TableName));
             var connection = ws.DBConnectionConfig.Connections.Single();
             Assert.Equal("Sales:MSSQLDRV:SERVER=(local);DATABASE=Sales:yes", connection.ConnectionId + ":" + connection.Driver + ":" + connection.Connection + ":" + connection.TrustedConnection);
+            // The folder's packages.json is empty, which leaves the empty package list.
+            Assert.Empty(ws.PackagesConfig.Packages);
         }
 
         [Fact]
@@ -85,7 +93,18 @@ namespace DataFlex.Tests
         [Fact]
         public void InstalledVersionsComeFromTheRegistryAndAreCached()
         {
-            Assert.Equal(new[] { "19.1" }, DataFlexSystemInfo.InstalledDFVersions().Select(v => v.ShortVersion));
+            Assert.Equal(new[] { @"19.1:C:\DataFlex 19.1\", @"20.0:C:\DataFlex 20.0\" }, DataFlexSystemInfo.InstalledDFVersions().Select(v => v.ShortVersion + ":" + v.VDFRootDir));
+            // Version keys read the same under a culture with a decimal comma.
+            var culture = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("fr-FR");
+                Assert.Equal(2, DataFlexSystemInfo.InstalledDFVersions().Count);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
 
             var sys = DataFlexWorkspace.GetDFSystemInfo("19.1");
             Assert.True(sys.Installed);

@@ -696,7 +696,7 @@ namespace DataFlexSouceExplorer.Properties {
         
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("^gd*")]
+        [global::System.Configuration.DefaultSettingValueAttribute("^gd.*")]
         public string VarName_DecimalGlobal {
             get {
                 return ((string)(this["VarName_DecimalGlobal"]));
@@ -768,7 +768,7 @@ namespace DataFlexSouceExplorer.Properties {
         
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("^t.*")]
+        [global::System.Configuration.DefaultSettingValueAttribute("^gt.*")]
         public string VarName_TimeGlobal {
             get {
                 return ((string)(this["VarName_TimeGlobal"]));

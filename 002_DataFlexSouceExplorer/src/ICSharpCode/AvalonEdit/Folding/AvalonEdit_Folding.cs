@@ -84,9 +84,9 @@ namespace ICSharpCode.AvalonEdit.Folding
             // Folds are added when their block closes, so inner blocks come first; the folding
             // manager needs them ordered by start offset.
             foldings.Sort((a, b) => a.StartOffset.CompareTo(b.StartOffset));
-            // Zero is always reported as the first error offset, because unbalanced blocks are
-            // never treated as errors.
-            firstErrorOffset = 0;
+            // -1 reports no error offset, because unbalanced blocks are never treated as errors, so
+            // the manager replaces all old foldings.
+            firstErrorOffset = -1;
             return foldings;
         }
     }
