@@ -16,16 +16,13 @@ namespace DataFlex
             ItemType = DataFlexCodeItemType.Begin;
             string conditionText = "";
             DataFlexSourceLine sl = dfParser.Lines[(int)startLine];
-            // A null line leaves only " Begin" as the title, but the next line still reads the
-            // same line for its words.
+            // A null line leaves only " Begin" as the title.
             if (sl != null)
             {
                 conditionText = sl.Conditions.ConditionsText;
             }
             conditionText += " Begin";
             Title = conditionText;
-            
-            string[] words = dfParser.Lines[(int)startLine].GetLineWords;
             LineNumber = startLine;
             LastLine = startLine;
             ParsePriorLines(dfParser);

@@ -21,7 +21,6 @@ namespace DataFlex
             IsBegin = true;
             ItemType = DataFlexCodeItemType.Case;
             Title = "Case";
-            string[] words = dfParser.Lines[(int)startLine].GetLineWords;
             LineNumber = startLine;
             LastLine = startLine;
             ParsePriorLines(dfParser);

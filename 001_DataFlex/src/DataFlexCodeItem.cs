@@ -275,23 +275,22 @@ namespace DataFlex
 
                             if (source.Parameters.Count() == method.Parameters.Count())
                             {
-                                // Despite its name, allMatch turns true on the first parameter
-                                // type that differs. A "Duplicate Method" therefore means the
-                                // count is the same and every type matches when case is ignored.
-                                bool allMatch = false;
+                                // A "Duplicate Method" means the count is the same and every
+                                // type matches when case is ignored.
+                                bool anyTypeDiffers = false;
                                 for (int i = 0; i < source.Parameters.Count(); i++)
                                 {
                                     if (!method.Parameters[i].Type.ToUpper().Equals(source.Parameters[i].Type.ToUpper()))
                                     {
-                                        allMatch = true;
+                                        anyTypeDiffers = true;
                                     }
                                 }
 
-                                if (!allMatch)
+                                if (!anyTypeDiffers)
                                 {
                                     if (dfParser.WarningFlags[(int)WarningFlag.DuplicateMethod])
                                     {
-                                        dfParser.AddErorrOrWarning(dfParser.Lines[(int)source.LineNumber], source.LineNumber, "Duplicate Method Detected", false);;
+                                        dfParser.AddErorrOrWarning(dfParser.Lines[(int)source.LineNumber], source.LineNumber, "Duplicate Method Detected", false);
                                     }
                                     foundDuplicate = true;
                                 }
@@ -302,7 +301,7 @@ namespace DataFlex
                             {
                                 if (dfParser.WarningFlags[(int)WarningFlag.DuplicateMethodName])
                                 {
-                                    dfParser.AddErorrOrWarning(dfParser.Lines[(int)source.LineNumber], source.LineNumber, "Duplicate Method Name Detected", false); ;
+                                    dfParser.AddErorrOrWarning(dfParser.Lines[(int)source.LineNumber], source.LineNumber, "Duplicate Method Name Detected", false);
                                 }
                             }
                         }
@@ -734,12 +733,12 @@ namespace DataFlex
                 if (command == "STATUS")
                 {
                     commandPointer++;
-                    string relationName2 = "";
+                    string relationName = "";
                     if (wordCount > commandPointer)
                     {
-                        relationName2 = words[commandPointer];
+                        relationName = words[commandPointer];
                     }
-                    conditions.AddCondition(ifType, true, relationName2, "", conditionNot);
+                    conditions.AddCondition(ifType, true, relationName, "", conditionNot);
                     commandPointer++;
                     ParseLineConditions(dfParser, lineIndex, ref commandPointer, ref conditions);
                     return;
@@ -758,13 +757,13 @@ namespace DataFlex
                     {
                         commandPointer++;
                         commandPointer++;
-                        string relationName3 = "";
+                        string rightOperand = "";
                         if (wordCount > commandPointer)
                         {
-                            relationName3 = words[commandPointer];
+                            rightOperand = words[commandPointer];
                         }
                         commandPointer++;
-                        conditions.AddCondition(ifType, false, "", command + " " + subCommand + " " + relationName3, conditionNot);
+                        conditions.AddCondition(ifType, false, "", command + " " + subCommand + " " + rightOperand, conditionNot);
                         ParseLineConditions(dfParser, lineIndex, ref commandPointer, ref conditions);
                         return;
                     }
@@ -1293,15 +1292,14 @@ namespace DataFlex
                                 switch (ItemType)
                                 {
                                     case DataFlexCodeItemType.Loop:
-                                        // Both variables refer to this same loop. Until after For
-                                        // or While is warned about but still closes the block.
-                                        DataFlexLoop parentLoop = this as DataFlexLoop;
+                                        // Until after For or While is warned about but still
+                                        // closes the block.
                                         DataFlexLoop thisLoop = this as DataFlexLoop;
                                         if (thisLoop.LoopType == DataFlexLoopType.For)
                                         {
                                             dfParser.AddErorrOrWarning(dfLine, i, "until used for For", false);
                                         }
-                                        if (parentLoop.LoopType == DataFlexLoopType.While)
+                                        if (thisLoop.LoopType == DataFlexLoopType.While)
                                         {
                                             dfParser.AddErorrOrWarning(dfLine, i, "until used for While", false);
                                         }
@@ -1341,8 +1339,8 @@ namespace DataFlex
                                         break;
                                     case "END":
                                         dfLine.Outdent = OutdentMode.OutdentLine;
-                                        DataFlexCase beginItem1 = this as DataFlexCase;
-                                        if (beginItem1 == null)
+                                        DataFlexCase currentCase = this as DataFlexCase;
+                                        if (currentCase == null)
                                         {
                                             dfParser.AddErorrOrWarning(dfLine, i, "Case " + subCommand + " not allowed outside case statement", false);
                                             i++;
@@ -1352,7 +1350,7 @@ namespace DataFlex
                                             // A Case item opened without Begin ends at the next
                                             // "Case End" without consuming it, so the enclosing
                                             // Case Begin block can read that line and close too.
-                                            if(beginItem1.IsBegin == false)
+                                            if(currentCase.IsBegin == false)
                                             {
                                                 return i;
                                             }
@@ -1365,9 +1363,9 @@ namespace DataFlex
                                         break;
                                     case "ELSE":
                                         dfLine.Indent = IndentMode.IndentAfter;
-                                        DataFlexCase beginItem2 = new DataFlexCase(dfParser, this);
-                                        Items.Add(beginItem2);
-                                        i = beginItem2.ParseCaseItem(i, commandPointer);
+                                        DataFlexCase caseElseItem = new DataFlexCase(dfParser, this);
+                                        Items.Add(caseElseItem);
+                                        i = caseElseItem.ParseCaseItem(i, commandPointer);
                                         break;
                                     case "BREAK":
                                         dfLine.Outdent = OutdentMode.OutdentAfter;
@@ -1388,9 +1386,9 @@ namespace DataFlex
                                             }
                                         }
 
-                                        DataFlexCase beginItem3 = new DataFlexCase(dfParser, this);
-                                        Items.Add(beginItem3);
-                                        i = beginItem3.ParseCaseItem(i, commandPointer);
+                                        DataFlexCase caseLabelItem = new DataFlexCase(dfParser, this);
+                                        Items.Add(caseLabelItem);
+                                        i = caseLabelItem.ParseCaseItem(i, commandPointer);
                                         break;
                                 }
                                 break;
@@ -1553,13 +1551,11 @@ namespace DataFlex
                                 if (ItemType == DataFlexCodeItemType.Method)
                                 {
                                     LastLine = i;
-                                    DataFlexMethod method0 = this as DataFlexMethod;
-                                    if(method0 != null)
-                                    {
-                                        method0.CheckAtEnd(i);
-                                    }
-
                                     DataFlexMethod method = this as DataFlexMethod;
+                                    if(method != null)
+                                    {
+                                        method.CheckAtEnd(i);
+                                    }
 
                                     if(method.Type == DataFlexMethodType.Function)
                                     {

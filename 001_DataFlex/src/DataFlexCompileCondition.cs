@@ -73,7 +73,6 @@ namespace DataFlex
             ConditionType = DataFlexCompileConditionType.Else;
             Condition = "";
             Title = "#ELSE";
-            string[] words = dfParser.Lines[(int)startLine].GetLineWords;
             LineNumber = startLine;
             LastLine = startLine;
             return ParseLines(dfParser, startLine + 1, false);

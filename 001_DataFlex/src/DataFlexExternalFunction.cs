@@ -63,37 +63,35 @@ namespace DataFlex
                 // reported below.
                 while (words.Count() > pos + 1 && words[pos].ToUpper() != "RETURNS")
                 {
-                    string paramType = words[pos + 1];
-                    string paramName = words[pos];
+                    string paramName = words[pos + 1];
+                    string paramType = words[pos];
                     bool paramByRef = false;
                     bool isArray = false;
                     //check for array param naming
-                    if ((paramType == "[]") && (words.Count() > pos + 2))
+                    if ((paramName == "[]") && (words.Count() > pos + 2))
                     {
                         isArray = true;
-                        paramType = words[pos + 2];
+                        paramName = words[pos + 2];
                         pos++;
                     }
                     #region check param name
                     if (dfParser.WarningFlags[(int)WarningFlag.VariableNameForType])
                     {
-                        // A trailing "[]" on the name marks an array too; a name of one character
+                        // A trailing "[]" on the type marks an array too; a type of one character
                         // is skipped because Substring needs two.
-                        if (paramName.Length > 1 && paramName.Substring(paramName.Length - 2) == "[]")
+                        if (paramType.Length > 1 && paramType.Substring(paramType.Length - 2) == "[]")
                         {
-                            paramName = paramName.Substring(0, paramName.Length - 2);
+                            paramType = paramType.Substring(0, paramType.Length - 2);
                             isArray = true;
                         }
-                        bool validNode = false;
-                        if (!dfParser.CheckVariableName(paramType, false, paramName, isArray, ref validNode) && !validNode)
+                        bool unknownType = false;
+                        if (!dfParser.CheckVariableName(paramName, false, paramType, isArray, ref unknownType) && !unknownType)
                         {
-                            dfParser.AddErorrOrWarning(dfParser.Lines[(int)startLine], startLine, paramName.ToUpper() + " variable naming for " + paramType, false);
+                            dfParser.AddErorrOrWarning(dfParser.Lines[(int)startLine], startLine, paramType.ToUpper() + " variable naming for " + paramName, false);
                         }
                     }
                     #endregion
-                    // Name is filled from the type word and Type from the name word, the reverse
-                    // of how they were read.
-                    Parameters.Add(new DataFLexMethodParameter() { Name = paramType, Type = paramName, Byref = paramByRef });
+                    Parameters.Add(new DataFLexMethodParameter() { Name = paramName, Type = paramType, Byref = paramByRef });
                     pos += 2;
                 }
                 // After the loop, pos points at "Returns", at a word left over, or past the end;

@@ -91,8 +91,6 @@ namespace DataFlex
         /// </summary>
         public void CheckAtEnd(long startLine)
         {
-            // This result is discarded; the switch below upper-cases the name again.
-            this.MethodName.ToUpper();
             switch (this.MethodName.ToUpper())
             {
                 case "CONSTRUCT_OBJECT":
@@ -167,7 +165,7 @@ namespace DataFlex
                         {
                             // When the name has Msg_, the warning is suppressed unless this is a
                             // Procedure Set.
-                            if ((this.dfParser.WarningFlags[12]) && (!(isMsg && this.Type != DataFlexMethodType.Procedure_Set)))
+                            if ((this.dfParser.WarningFlags[(int)WarningFlag.ForwardGetNotInFunction]) && (!(isMsg && this.Type != DataFlexMethodType.Procedure_Set)))
                             { 
                                 this.dfParser.AddErorrOrWarning(this.dfParser.Lines[(int) startLine], startLine, "Forward Get Not in Function", false);
                             }
@@ -176,14 +174,14 @@ namespace DataFlex
                     case "SET":
                         if ((this.Type != DataFlexMethodType.Procedure_Set))
                         {
-                        if (this.dfParser.WarningFlags[13]) { this.dfParser.AddErorrOrWarning(this.dfParser.Lines[(int) startLine], startLine, "Forward Set Not in Procedure Set", false); }
+                        if (this.dfParser.WarningFlags[(int)WarningFlag.ForwardSetNotInProcSet]) { this.dfParser.AddErorrOrWarning(this.dfParser.Lines[(int) startLine], startLine, "Forward Set Not in Procedure Set", false); }
                         }
                         break;
 
                     case "SEND":
                         if (this.Type != DataFlexMethodType.Procedure)
                         {
-                        if (this.dfParser.WarningFlags[14]) { this.dfParser.AddErorrOrWarning(this.dfParser.Lines[(int) startLine], startLine, "Forward Send Not in Procedure", false); }
+                        if (this.dfParser.WarningFlags[(int)WarningFlag.ForwardSendNotInProc]) { this.dfParser.AddErorrOrWarning(this.dfParser.Lines[(int) startLine], startLine, "Forward Send Not in Procedure", false); }
                         }
                         break;
 
@@ -194,7 +192,7 @@ namespace DataFlex
                 // The name is compared case-insensitively to this method's name.
                 if (!msgName.ToUpper().Equals(this.MethodName.ToUpper()))
                 {
-                    if (this.dfParser.WarningFlags[15])
+                    if (this.dfParser.WarningFlags[(int)WarningFlag.ForwardDifferentMethod])
                  { 
                         this.dfParser.AddErorrOrWarning(this.dfParser.Lines[(int) startLine], startLine, "Forward To Different Method", false);
                     }
@@ -214,7 +212,7 @@ namespace DataFlex
             String[] thisWords = this.dfParser.Lines[(int)startLine].GetLineWords;
 
             // Index of the next unread word; each branch sets where the modifiers start.
-            int parameteriser = 0;
+            int wordIndex = 0;
 
 
             if ((thisWords[0].ToUpper().Equals("PROCEDURE")) || (thisWords[0].ToUpper().Equals("PROCEDURE_SECTION")))
@@ -225,57 +223,57 @@ namespace DataFlex
                 {
                     this.MethodName = thisWords[2];
                     this.Type = DataFlexMethodType.Procedure_Set;
-                    parameteriser = 3;
+                    wordIndex = 3;
                 }
                 else
                 {
                     this.MethodName = thisWords[1];
                     this.Type = DataFlexMethodType.Procedure;
-                    parameteriser = 2;
+                    wordIndex = 2;
                 }
             }
             else if (thisWords[0].ToUpper().Equals("FUNCTION"))
             {
                 this.MethodName = thisWords[1];
                 this.Type = DataFlexMethodType.Function;
-                parameteriser = 2;
+                wordIndex = 2;
             }
             else if (thisWords[0].ToUpper().Equals("BEGIN_CONSTRAINTS"))
             {
                 // Constraints blocks have no name in the source, so a fixed name is used.
                 this.MethodName = "Constrain";
                 this.Type = DataFlexMethodType.Procedure;
-                parameteriser = 1;
+                wordIndex = 1;
             }
           
             // The modifiers are only recognised in this order; a word out of order is read as a
             // parameter type.
-            if ((thisWords.Count() > parameteriser) && (thisWords[parameteriser].ToUpper().Equals("GLOBAL")))
+            if ((thisWords.Count() > wordIndex) && (thisWords[wordIndex].ToUpper().Equals("GLOBAL")))
             {
                 this.IsGlobal = true;
-                parameteriser += 1;
+                wordIndex += 1;
             }
 
-            if ((thisWords.Count() > parameteriser) && (thisWords[parameteriser].ToUpper().Equals("OVERLOADED")))
+            if ((thisWords.Count() > wordIndex) && (thisWords[wordIndex].ToUpper().Equals("OVERLOADED")))
             {
                 this.IsOverloaded = true;
-                parameteriser += 1;
+                wordIndex += 1;
             }
 
-            if ((thisWords.Count() > parameteriser) && (thisWords[parameteriser].ToUpper().Equals("DESKTOP")))
+            if ((thisWords.Count() > wordIndex) && (thisWords[wordIndex].ToUpper().Equals("DESKTOP")))
             {
                 this.IsForDesktop = true;
-                parameteriser += 1;
+                wordIndex += 1;
             }
 
-            if ((thisWords.Count() > parameteriser) && (thisWords[parameteriser].ToUpper().Equals("FOR")))
+            if ((thisWords.Count() > wordIndex) && (thisWords[wordIndex].ToUpper().Equals("FOR")))
             {
-                parameteriser += 1;
+                wordIndex += 1;
 
-                if ((thisWords.Count() > parameteriser))
+                if ((thisWords.Count() > wordIndex))
                 {
-                    this.ForClass = thisWords[parameteriser];
-                    parameteriser += 1;
+                    this.ForClass = thisWords[wordIndex];
+                    wordIndex += 1;
                 }
                 else
                 {
@@ -291,15 +289,15 @@ namespace DataFlex
 
             // Remaining words are read as pairs: type, then optional BYREF, optional "[]", then
             // name.
-            while (thisWords.Count() > parameteriser)
+            while (thisWords.Count() > wordIndex)
             {
-                String thisType = thisWords[parameteriser];
+                String thisType = thisWords[wordIndex];
                 if (thisType.Trim().ToUpper().Equals("RETURNS"))
                 {
-                    parameteriser += 1;
-                    if ((thisWords.Count() > parameteriser))
+                    wordIndex += 1;
+                    if ((thisWords.Count() > wordIndex))
                     {
-                        this.ReturnType = thisWords[parameteriser];
+                        this.ReturnType = thisWords[wordIndex];
 
                     }
                     else
@@ -307,35 +305,35 @@ namespace DataFlex
                         this.dfParser.AddErorrOrWarning(this.dfParser.Lines[(int)startLine], startLine, "Function without return type", true);
                     }
                     // Skips the return type word as well, even when it was missing.
-                    parameteriser += 1;
+                    wordIndex += 1;
                 }
                 else
                 {
 
                     bool thisIsByRef = false;
-                    parameteriser += 1;
+                    wordIndex += 1;
                     bool thisIsArray = false;
 
 
-                    if ((thisWords.Count() > parameteriser))
+                    if ((thisWords.Count() > wordIndex))
                     {
-                        if (thisWords[parameteriser].ToUpper().Equals("BYREF"))
+                        if (thisWords[wordIndex].ToUpper().Equals("BYREF"))
                         {
-                            parameteriser += 1;
+                            wordIndex += 1;
                             thisIsByRef = true;
                         }
 
-                        if ((thisWords.Count() > parameteriser) && (thisWords[parameteriser] == "[]"))
+                        if ((thisWords.Count() > wordIndex) && (thisWords[wordIndex] == "[]"))
                         {
-                            parameteriser++;
+                            wordIndex++;
                             thisIsArray = true;
                         }
                     }
                     String thisName = "";
 
-                    if ((thisWords.Count() > parameteriser))
+                    if ((thisWords.Count() > wordIndex))
                     {
-                        thisName = thisWords[parameteriser];
+                        thisName = thisWords[wordIndex];
                     }
                     else
                     {
@@ -345,7 +343,7 @@ namespace DataFlex
 
                     // The "[]" suffix is removed from the type before the naming check, so
                     // "Integer[]" is checked as an Integer array.
-                    if (this.dfParser.WarningFlags[18])
+                    if (this.dfParser.WarningFlags[(int)WarningFlag.VariableNameForType])
                     {
                         //Allow for the [] suffixing the type and not the name
                         if ((thisType.Length > 1) && (thisType.Substring(thisType.Length - 2) == "[]"))
@@ -353,10 +351,10 @@ namespace DataFlex
                             thisType = thisType.Substring(0, thisType.Length - 2);
                             thisIsArray = true;
                         }
-                        bool isReserved = false;
-                        if (!this.dfParser.CheckVariableName(thisName, false, thisType, thisIsArray, ref isReserved))
+                        bool unknownType = false;
+                        if (!this.dfParser.CheckVariableName(thisName, false, thisType, thisIsArray, ref unknownType))
                         {
-                            if (!isReserved)
+                            if (!unknownType)
                             {
                                 this.dfParser.AddErorrOrWarning(this.dfParser.Lines[(int)startLine], startLine, thisType.ToUpper() + " variable naming for " + thisName, false);
                             }
@@ -367,7 +365,7 @@ namespace DataFlex
                    // A parameter without a name is still added, with an empty name.
                    this.Parameters.Add(new DataFLexMethodParameter() {Name = thisName, Type = thisType, Byref = thisIsByRef});
 
-                    parameteriser += 1;
+                    wordIndex += 1;
 
                 }
 

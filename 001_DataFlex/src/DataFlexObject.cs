@@ -49,8 +49,6 @@ namespace DataFlex
             {
                 ItemType = DataFlexCodeItemType.Object;
             }
-            
-            dfParser = parser;
             isClass = isAclass;
         }
 
@@ -74,13 +72,6 @@ namespace DataFlex
                 if (words.Count() > 2)
                 {
                     destClass = words[2];
-                }
-                if (words.Count() > 3)
-                {
-                    if (!words[3].ToUpper().Equals("ALL"))
-                    {
-                        string protocols = words[3];
-                    }
                 }
                 if(string.IsNullOrEmpty(sourceClass))
                 {

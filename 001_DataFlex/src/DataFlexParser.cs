@@ -256,30 +256,31 @@ namespace DataFlex
             VarName_Time = "^t.*";
             VarName_GlobalTime = "^gt.*";
 
-			// Index-addressed warning switches. Index 16 gates the recursive-include warning in
-			// AddSourceLine; 16 to 18 are off by default and all others are on.
-			WarningFlags = new bool[21];
-			WarningFlags[0] = true;
-			WarningFlags[1] = true;
-			WarningFlags[2] = true;
-			WarningFlags[3] = true;
-			WarningFlags[4] = true;
-			WarningFlags[5] = true;
-			WarningFlags[6] = true;
-			WarningFlags[7] = true;
-			WarningFlags[8] = true;
-			WarningFlags[9] = true;
-			WarningFlags[10] = true;
-			WarningFlags[11] = true;
-			WarningFlags[12] = true;
-			WarningFlags[13] = true;
-			WarningFlags[14] = true;
-			WarningFlags[15] = true;
-			WarningFlags[16] = false;
-			WarningFlags[17] = false;
-			WarningFlags[18] = false;
-			WarningFlags[19] = true;
-			WarningFlags[20] = true;
+			// Warning switches indexed by WarningFlag. RecursiveUseOfInclude,
+			// FunctionWithDifferentReturn and VariableNameForType are off by default and all others
+			// are on.
+			WarningFlags = new bool[(int)WarningFlag.MaxWarningFlags];
+			WarningFlags[(int)WarningFlag.PropertyPublic] = true;
+			WarningFlags[(int)WarningFlag.PropertyPrivate] = true;
+			WarningFlags[(int)WarningFlag.VariableLocal] = true;
+			WarningFlags[(int)WarningFlag.FunctionEndsWithEndProcedure] = true;
+			WarningFlags[(int)WarningFlag.EndUsedForLoop] = true;
+			WarningFlags[(int)WarningFlag.FunctionReturnInsideProcedure] = true;
+			WarningFlags[(int)WarningFlag.GlobalVarWithoutKeyword] = true;
+			WarningFlags[(int)WarningFlag.ProcedureReturnInsideFunction] = true;
+			WarningFlags[(int)WarningFlag.ProcedureEndsWithEndFunction] = true;
+			WarningFlags[(int)WarningFlag.DuplicateMethod] = true;
+			WarningFlags[(int)WarningFlag.DuplicateMethodName] = true;
+			WarningFlags[(int)WarningFlag.FunctionWithoutFunctionReturn] = true;
+			WarningFlags[(int)WarningFlag.ForwardGetNotInFunction] = true;
+			WarningFlags[(int)WarningFlag.ForwardSetNotInProcSet] = true;
+			WarningFlags[(int)WarningFlag.ForwardSendNotInProc] = true;
+			WarningFlags[(int)WarningFlag.ForwardDifferentMethod] = true;
+			WarningFlags[(int)WarningFlag.RecursiveUseOfInclude] = false;
+			WarningFlags[(int)WarningFlag.FunctionWithDifferentReturn] = false;
+			WarningFlags[(int)WarningFlag.VariableNameForType] = false;
+			WarningFlags[(int)WarningFlag.ExclamationMarks] = true;
+			WarningFlags[(int)WarningFlag.TypeVars] = true;
 		}
 		
 		/// <summary>
@@ -758,10 +759,10 @@ namespace DataFlex
                 {
                     // Convert.ChangeType needs the item to implement IConvertible unless T is its
                     // own type; otherwise it throws, and nothing here catches it.
-                    T test = (T)Convert.ChangeType(dfci, typeof(T));
-                    if (test != null)
+                    T typedItem = (T)Convert.ChangeType(dfci, typeof(T));
+                    if (typedItem != null)
                     {
-                        codeitems.Add(test);
+                        codeitems.Add(typedItem);
                     }
                 }
                 codeitems = this.GetTypedCodeItems<T>(codeitems, dfci.Items, itemType);
@@ -837,7 +838,6 @@ namespace DataFlex
                 {
                     fileName += ".pkg";
                 }
-                bool foundInSection1 = false;
                 foreach (string folder in this.SourceFolders)
                 {
                     string fn = Path.Combine(folder, fileName);
@@ -846,15 +846,12 @@ namespace DataFlex
                         return fn;
                     }
                 }
-                if (!foundInSection1)
+                foreach (string folder in this.IgnoreFolders)
                 {
-                    foreach (string folder in this.IgnoreFolders)
+                    string fn = Path.Combine(folder, fileName);
+                    if (File.Exists(fn))
                     {
-                        string fn = Path.Combine(folder, fileName);
-                        if (File.Exists(fn))
-                        {
-                            return fn;
-                        }
+                        return fn;
                     }
                 }
                 return "";
@@ -883,8 +880,6 @@ namespace DataFlex
             sline.sourceStartPos = startPos;
             sline.sourceEndPos = endPos;
             this.Lines.Add(sline);
-            // string.Trim returns a new string; the result is discarded, so content is unchanged.
-            sline.content.Trim();
             string[] words = sline.GetLineWords;
             
             if (words.Count() > 0)
@@ -1115,14 +1110,14 @@ namespace DataFlex
                         {
                             // Matching is by file name, case-insensitive. A file already listed is
                             // not parsed again, and this use is added to its Details. If the file
-                            // is still Parsing, the include chain has come back to it, and warning
-                            // 16 (off by default) reports it.
+                            // is still Parsing, the include chain has come back to it, and the
+                            // RecursiveUseOfInclude warning (off by default) reports it.
                             var ExistingFiles = UsedFiles.Where(ef => ef.FileName.ToUpper().Equals(includeFile.ToUpper()));
                             if (ExistingFiles.Count() > 0)
                             {
                                 if (ExistingFiles.First().Status == DataFlexFileDependencyStatus.Parsing)
                                 {
-                                    if (WarningFlags[16])
+                                    if (WarningFlags[(int)WarningFlag.RecursiveUseOfInclude])
                                     {
                                         this.AddErorrOrWarning(sline, (Lines.Count() - 1), "Possible Recursive Include", false);
                                     }
@@ -1146,7 +1141,7 @@ namespace DataFlex
                         UsedFiles.Add(DepFile);
                         DepFile.Details.Add(new DataFlexFileDependencyDetail { FileName = sline.FileName, LineNumber = (Lines.Count() - 1L), SourceLineNumber = lineNum });
                         sline.includeFile = includeFile;
-                        bool foundInSection1 = false;
+                        bool foundFile = false;
                         // SourceFolders are searched in order and the first hit is parsed.
                         // IgnoreFolders are only searched when nothing was found; a hit there is
                         // recorded as Skipped and not read.
@@ -1159,11 +1154,11 @@ namespace DataFlex
                                 DepFile.FilePath = fn;
                                 this.DoReadFile(fn);
                                 DepFile.Status = DataFlexFileDependencyStatus.Parsed;
-                                foundInSection1 = true;
+                                foundFile = true;
                                 break;
                             }
                         }
-                        if (!foundInSection1)
+                        if (!foundFile)
                         {
                             foreach (string folder in this.IgnoreFolders)
                             {
@@ -1172,12 +1167,12 @@ namespace DataFlex
                                 {
                                     DepFile.FilePath = fn;
                                     DepFile.Status = DataFlexFileDependencyStatus.Skipped;
-                                    foundInSection1 = true;
+                                    foundFile = true;
                                     break;
                                 }
                             }
                         }
-                        if (!foundInSection1)
+                        if (!foundFile)
                         {
                             // File was not found
                             DepFile.Status = DataFlexFileDependencyStatus.NotFound;
@@ -1285,7 +1280,7 @@ namespace DataFlex
             char[] charBuffer = new char[1];
             try
             {
-                using (TextReader reader2 = reader)
+                using (reader)
                 {
                     bool isEOF = false;
                     while (!isEOF)
@@ -1436,7 +1431,7 @@ namespace DataFlex
             
             try
             {
-                using (TextReader reader2 = reader)
+                using (reader)
                 {
                     bool isEOF = false;
                     while (!isEOF)
@@ -1590,7 +1585,6 @@ namespace DataFlex
         public void ProcessReferencesOld(string filePath)
         {
 			var globalItems = this.GetAllCodeItems(DataFlexCodeItemType.Any);
-			int lineNum = 0;
 			
 			IEnumerable<DataFlexSourceLine> linesInScope = this.Lines;
 			if (!string.IsNullOrEmpty(filePath))
@@ -1650,16 +1644,14 @@ namespace DataFlex
 								}
 							}
 						}
-						catch (System.Exception e)
+						catch (System.Exception)
 						{
-							string message = e.Message;
 						}
 					}
 					
 					isFirst = false;
 					
 				}
-				lineNum += 1;
 			}
         }
 
@@ -1692,7 +1684,6 @@ namespace DataFlex
 			codeReferences.Clear();
 
             var globalItems = this.GetAllCodeItems(DataFlexCodeItemType.Any);
-			int lineNum = 0;
 
 			IEnumerable<DataFlexSourceLine> linesInScope = this.Lines;
 			if (!string.IsNullOrEmpty(filePath))
@@ -1752,9 +1743,8 @@ namespace DataFlex
 									codeReferences.AddReference(comp.content, line);
 								}
 							}
-							catch (System.Exception e)
+							catch (System.Exception)
 							{
-								string message = e.Message;
 							}
 						}
 					}
@@ -1762,7 +1752,6 @@ namespace DataFlex
 					isFirst = false;
 
 				}
-				lineNum += 1;
 			}
 			ProcessingReferences = false;
 			ReferenceScanCompleted = true;

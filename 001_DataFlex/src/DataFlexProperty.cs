@@ -36,7 +36,7 @@ namespace DataFlex
             }
             else if ((thisWords.Count() > 4) && (thisWords[3].ToUpper().Equals("PUBLIC")))
             {
-                if (this.dfParser.WarningFlags[0]) { dfParser.AddErorrOrWarning(this.dfParser.Lines[(int)startLine], startLine, "property public depcrecated", false); }
+                if (this.dfParser.WarningFlags[(int)WarningFlag.PropertyPublic]) { dfParser.AddErorrOrWarning(this.dfParser.Lines[(int)startLine], startLine, "property public depcrecated", false); }
             }
 
 
@@ -50,7 +50,7 @@ namespace DataFlex
                 this.PropertyType = thisWords[1];
             }
 
-            if (this.dfParser.WarningFlags[18] && (thisWords.Count() > 2))
+            if (this.dfParser.WarningFlags[(int)WarningFlag.VariableNameForType] && (thisWords.Count() > 2))
             {
                 bool isArray = false;
                 // "Property Integer[] ..." split into a separate "[]" word puts the name in the
@@ -73,12 +73,12 @@ namespace DataFlex
                         isArray = true;
                     }
                     //Name, do not apply reserved rules to property name.  Property name should always start with p
-                    bool isReserved = false;
+                    bool unknownType = false;
                     // The leading 'p' is removed before the variable naming check, so piCount is
                     // checked as iCount.
-                    if (!this.dfParser.CheckVariableName(this.PropertyName.Substring(1), false, this.PropertyType, isArray, ref isReserved))
+                    if (!this.dfParser.CheckVariableName(this.PropertyName.Substring(1), false, this.PropertyType, isArray, ref unknownType))
                     {
-                        if (!isReserved)
+                        if (!unknownType)
                         {
                             this.dfParser.AddErorrOrWarning(this.dfParser.Lines[(int)startLine], startLine, this.PropertyType.ToUpper() + " property naming for " + this.PropertyName, false);
                         }

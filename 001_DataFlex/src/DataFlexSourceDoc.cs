@@ -25,11 +25,11 @@ namespace DataFlex
 
                 // Only entries that are DataFlexObject instances are documented; any other kind of
                 // entry is skipped.
-                foreach (var Classes in dfParser.GetAllClasses())
+                foreach (var classItem in dfParser.GetAllClasses())
                 {
-                    if (Classes is DataFlexObject)
+                    if (classItem is DataFlexObject)
                     {
-                        DataFlexObject dfObject = (Classes as DataFlexObject);
+                        DataFlexObject dfObject = (classItem as DataFlexObject);
 
                         htmlWriter.RenderBeginTag(HtmlTextWriterTag.H1);
                         htmlWriter.Write("Class: ");
@@ -48,13 +48,13 @@ namespace DataFlex
 
                         // The item list is walked twice, once per section, so that all properties
                         // come before all methods whatever their order in the source.
-                        foreach (var Prop in dfObject.Items)
+                        foreach (var item in dfObject.Items)
                         {
-                            if (Prop.ItemType == DataFlexCodeItemType.Property)
+                            if (item.ItemType == DataFlexCodeItemType.Property)
                             {
                                 // An item tagged as a property may still fail this cast; such
                                 // items are left out instead of throwing.
-                                DataFlexProperty p = (Prop as DataFlexProperty);
+                                DataFlexProperty p = (item as DataFlexProperty);
 
                                 if (p != null)
                                 {
@@ -69,11 +69,11 @@ namespace DataFlex
                         htmlWriter.Write("Methods: ");
                         htmlWriter.RenderEndTag();
 
-                        foreach (var Method in dfObject.Items)
+                        foreach (var item in dfObject.Items)
                         {
-                            if (Method.ItemType == DataFlexCodeItemType.Method)
+                            if (item.ItemType == DataFlexCodeItemType.Method)
                             {
-                                DataFlexMethod m = (Method as DataFlexMethod);
+                                DataFlexMethod m = (item as DataFlexMethod);
 
                                 if (m != null)
                                 {
