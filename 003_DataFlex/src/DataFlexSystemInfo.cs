@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using System.Security;
 
 namespace DataFlex
 {
@@ -176,16 +175,9 @@ namespace DataFlex
                 }
 
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                if (e as SecurityException != null)
-                {
-                    this.Installed = false;
-                }
-                else
-                {
-                    this.Installed = false;
-                }
+                this.Installed = false;
             }
         }
 

@@ -121,9 +121,7 @@ namespace DataFlex
 		/// </summary>
 		public string FullyQualifiedWsPath(string path)
 		{
-			var fqnPath = new Uri(Path.Combine(Path.Combine(configPath, Home), path)).LocalPath;
-
-			return fqnPath;
+			return new Uri(Path.Combine(Path.Combine(configPath, Home), path)).LocalPath;
 		}
 
 		/// <summary>
@@ -131,9 +129,7 @@ namespace DataFlex
 		/// </summary>
 		public string FullyQualifiedWsLibraryPath(string path)
 		{
-			var fqnPath = new Uri(Path.Combine(Path.GetDirectoryName(this.swsFilePath), path)).LocalPath;
-
-			return fqnPath;
+			return new Uri(Path.Combine(Path.GetDirectoryName(this.swsFilePath), path)).LocalPath;
 		}
 
 		public string WorkspaceHomePath()
@@ -165,16 +161,16 @@ namespace DataFlex
 						}
 
 						// recursively get appsrc paths for libraries inside of libraries
-						var libappsrcpaths2 = lib.dfWorkspace.AllLibraryAppSrcPaths();
+						var nestedLibAppSrcPaths = lib.dfWorkspace.AllLibraryAppSrcPaths();
 
-						if (!string.IsNullOrEmpty(libappsrcpaths2))
+						if (!string.IsNullOrEmpty(nestedLibAppSrcPaths))
 						{
 							if (!string.IsNullOrEmpty(libappsrcpaths))
 							{
 								libappsrcpaths = libappsrcpaths + ";";
 							}
 
-							libappsrcpaths = libappsrcpaths + libappsrcpaths2;
+							libappsrcpaths = libappsrcpaths + nestedLibAppSrcPaths;
 						}
 					}
 				}
