@@ -100,7 +100,7 @@ namespace DataFlexSouceExplorer
                     RequestOpenWorkspace(App.WorkspaceFilePath);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
 
             }   
@@ -137,14 +137,7 @@ namespace DataFlexSouceExplorer
 
         private EditorTabItem currentEditorTab()
         {
-            EditorTabItem editorTab = EditorTabs.SelectedItem as EditorTabItem;
-
-            if(editorTab == null)
-            {
-                return null;
-            }
-
-            return editorTab;
+            return EditorTabs.SelectedItem as EditorTabItem;
         }
 
         /// <summary>
@@ -342,7 +335,7 @@ namespace DataFlexSouceExplorer
                     image.Height = 16;
                     topPanel.Children.Add(image);
                 }
-                catch(Exception ex)
+                catch(Exception)
                 {
 
                 }
@@ -456,7 +449,7 @@ namespace DataFlexSouceExplorer
                         image.Height = 16;
                         topPanel.Children.Add(image);
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
 
                     }
@@ -513,9 +506,7 @@ namespace DataFlexSouceExplorer
 
             var editors = viewModel.Tabs.Where(ti => ti.FilePath == filePath);
 
-            // The non-short-circuit `|` gives the same result as `||` here, because both operands
-            // are booleans with no side effects.
-            if(editors.Count() == 0 | forceNew)
+            if(editors.Count() == 0 || forceNew)
             {
                 // DataFlex highlighting is the default. The extension switch only overrides it for
                 // the formats listed, and the match ignores case because of ToUpper.
@@ -1090,32 +1081,32 @@ namespace DataFlexSouceExplorer
 
         private void referenceList_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            var dd = this.referenceList.SelectedItem as DataFlexSourceLine;
-            if (dd == null)
+            var selectedLine = this.referenceList.SelectedItem as DataFlexSourceLine;
+            if (selectedLine == null)
             {
                 return;
             }
 
-            ShowFile(dd.FilePath, false);
+            ShowFile(selectedLine.FilePath, false);
             TextEditor ted = currentEditor();
             if (ted != null)
             {
-                ted.ScrollToLine((int)dd.sourceLineNumber);
-                ted.Select(ted.Document.GetLineByNumber((int)dd.sourceLineNumber).Offset, 0);
+                ted.ScrollToLine((int)selectedLine.sourceLineNumber);
+                ted.Select(ted.Document.GetLineByNumber((int)selectedLine.sourceLineNumber).Offset, 0);
                 ted.TextArea.Caret.BringCaretToView();
             }
         }
 
         private void errorList_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            var dd = this.errorList.SelectedItem as DataFlexErrorOrWarning;
-            if(dd == null)
+            var selectedError = this.errorList.SelectedItem as DataFlexErrorOrWarning;
+            if(selectedError == null)
             {
                 return;
             }
 
-            // Find thee entry in the list
-            DataFlexSourceLine dfsl = thisWindow.viewModel.dfp.Lines[(int)dd.lineNum];
+            // Find the entry in the list
+            DataFlexSourceLine dfsl = thisWindow.viewModel.dfp.Lines[(int)selectedError.lineNum];
             if(dfsl == null)
             {
                 return;
@@ -1144,10 +1135,6 @@ namespace DataFlexSouceExplorer
             DataFlexCodeItem dfci = tvitem.Tag as DataFlexCodeItem;
             if(dfci != null)
             {
-                // LineNumber on a code item is likewise an index into the parser's combined Lines
-                // list.
-                DataFlexSourceLine dfsl = dfci.dfParser.Lines[(int)dfci.LineNumber];
-
                 ShowDataForItem(dfci);
             }
         }
@@ -1161,20 +1148,13 @@ namespace DataFlexSouceExplorer
                 UninstallFoldingManager();
             }
 
-            TextEditor ted = currentEditor();
-
             TabControl tc = EditorTabs;
-            List<EditorTabItem> tabsToRemove = new List<EditorTabItem>();
-            foreach (EditorTabItem tabitem in tc.Items)
-            {
-                tabsToRemove.Add(tabitem);
-            }
 
             int startcount = tc.Items.Count;
-            int errorcount = 0;
+            int keptcount = 0;
 
             // Runs once per tab that was open at the start. Tabs the user chooses to keep stay in
-            // front, so errorcount is both the number of kept tabs and the index of the next
+            // front, so keptcount is both the number of kept tabs and the index of the next
             // candidate. For example, with three tabs where the second is kept: the first pass
             // removes index 0, the second keeps the new index 0 and moves to 1, and the third
             // removes index 1, leaving one tab.
@@ -1182,7 +1162,7 @@ namespace DataFlexSouceExplorer
             {
                 // Selecting the tab first makes SelectedItem the tab being asked about, and lets
                 // the user see which file the dirty prompt refers to.
-                tc.SelectedIndex = errorcount;
+                tc.SelectedIndex = keptcount;
 
                 bool removetab = true;
                 if ((tc.SelectedItem as EditorTabItem).IsDirty)
@@ -1195,11 +1175,11 @@ namespace DataFlexSouceExplorer
 
                 if(removetab)
                 {
-                    viewModel.Tabs.Remove(tc.Items[errorcount] as EditorTabItem);
+                    viewModel.Tabs.Remove(tc.Items[keptcount] as EditorTabItem);
                 }
                 else
                 {
-                    errorcount++;
+                    keptcount++;
                 }
             }
 
@@ -1245,13 +1225,12 @@ namespace DataFlexSouceExplorer
                     wspath = viewModel.dfws.FullyQualifiedWsPath(viewModel.dfws.FirstAppSrcPath);
                     wshtmlpath = viewModel.dfws.FullyQualifiedWsPath(viewModel.dfws.AppHtmlPath);
                     jsFolder = System.IO.Path.Combine(wshtmlpath, data_model.jsSubFolder);
-                    string cssfolder = System.IO.Path.Combine(wshtmlpath, data_model.cssSubFolder);
                 }
                 
                 // Create Package File
                 string templatedPkg = Properties.Resources.webclassPkgTemplate;
-                var funcAct = HandlebarsDotNet.Handlebars.Compile(templatedPkg);
-                string pkgFileContent = funcAct(data_model);
+                var renderPkg = HandlebarsDotNet.Handlebars.Compile(templatedPkg);
+                string pkgFileContent = renderPkg(data_model);
 
                 if(workspaceOpen)
                 {
@@ -1297,8 +1276,8 @@ namespace DataFlexSouceExplorer
                 if(data_model.CreateSampleView)
                 {
                     string templatedWo = Properties.Resources.weblasswoTemplate;
-                    var funcAct2 = HandlebarsDotNet.Handlebars.Compile(templatedWo);
-                    string woFileContent = funcAct2(data_model);
+                    var renderWo = HandlebarsDotNet.Handlebars.Compile(templatedWo);
+                    string woFileContent = renderWo(data_model);
 
                     if(workspaceOpen)
                     {
@@ -1337,8 +1316,8 @@ namespace DataFlexSouceExplorer
 
                 // Create Class.js File
                 string templatedClassJs = Properties.Resources.webclassszdfjsTemplate;
-                var funcAct3 = HandlebarsDotNet.Handlebars.Compile(templatedClassJs);
-                string szdfjsFileContent = funcAct3(data_model);
+                var renderDfJs = HandlebarsDotNet.Handlebars.Compile(templatedClassJs);
+                string szdfjsFileContent = renderDfJs(data_model);
 
                 if(workspaceOpen)
                 {
@@ -1388,8 +1367,8 @@ namespace DataFlexSouceExplorer
                     // This uses the same CSS template as the JS CSS file further down, rendered
                     // with the same model.
                     string templatedCss = Properties.Resources.webclasscssTemplate;
-                    var funcAct5 = HandlebarsDotNet.Handlebars.Compile(templatedCss);
-                    string dfcssFileContent = funcAct5(data_model);
+                    var renderDfCss = HandlebarsDotNet.Handlebars.Compile(templatedCss);
+                    string dfcssFileContent = renderDfCss(data_model);
 
                     if(workspaceOpen)
                     {
@@ -1432,8 +1411,8 @@ namespace DataFlexSouceExplorer
                 if(data_model.CreateJSFile)
                 {
                     string templatedJS = Properties.Resources.webclassszjsTemplate;
-                    var funcAct6 = HandlebarsDotNet.Handlebars.Compile(templatedJS);
-                    string jsFileContent = funcAct6(data_model);
+                    var renderJs = HandlebarsDotNet.Handlebars.Compile(templatedJS);
+                    string jsFileContent = renderJs(data_model);
 
                     if(workspaceOpen)
                     {
@@ -1475,8 +1454,8 @@ namespace DataFlexSouceExplorer
                     if(data_model.CreateCSSFile)
                     {
                         string templatedCSS = Properties.Resources.webclasscssTemplate;
-                        var funcAct8 = HandlebarsDotNet.Handlebars.Compile(templatedCSS);
-                        string cssFileContent = funcAct8(data_model);
+                        var renderCss = HandlebarsDotNet.Handlebars.Compile(templatedCSS);
+                        string cssFileContent = renderCss(data_model);
 
                         if (workspaceOpen)
                         {  
@@ -1521,8 +1500,8 @@ namespace DataFlexSouceExplorer
                     {
                         string templatedSampleHtml = Properties.Resources.webclasstesthtmlTemplate;
 
-                        var funcAct7 = HandlebarsDotNet.Handlebars.Compile(templatedSampleHtml);
-                        string sampleHtmlFileContent = funcAct7(data_model);
+                        var renderSampleHtml = HandlebarsDotNet.Handlebars.Compile(templatedSampleHtml);
+                        string sampleHtmlFileContent = renderSampleHtml(data_model);
 
                         if(workspaceOpen)
                         {
@@ -1580,12 +1559,8 @@ namespace DataFlexSouceExplorer
                 UninstallFoldingManager();
             }
 
-            TextEditor ted = currentEditor();
-
             TabControl tc = EditorTabs;
-            EditorTabItem tab = null;
-
-            tab = tc.SelectedItem as EditorTabItem;
+            EditorTabItem tab = tc.SelectedItem as EditorTabItem;
 
             if (tab == null)
             {
@@ -1617,9 +1592,7 @@ namespace DataFlexSouceExplorer
                 return;
             }
 
-            EditorTabItem tab = null;
-
-            tab = EditorTabs.SelectedItem as EditorTabItem;
+            EditorTabItem tab = EditorTabs.SelectedItem as EditorTabItem;
 
             if (tab == null)
             {
@@ -1636,23 +1609,19 @@ namespace DataFlexSouceExplorer
 
             if(curline != null)
             {
-                var item1 = curline;
-                if(item1 != null)
-                {
-                    // Find last item with lower lin number
-                    var items = thisWindow.viewModel.dfp.GetAllCodeItems(DataFlexCodeItemType.Any).Where(dfpc => dfpc.sourceFilePath == LoadedFilePath && dfpc.sourceLineNumber <= linenum).OrderByDescending(dfpc => dfpc.sourceLineNumber).Take(1);
+                // Find last item with lower lin number
+                var items = thisWindow.viewModel.dfp.GetAllCodeItems(DataFlexCodeItemType.Any).Where(dfpc => dfpc.sourceFilePath == LoadedFilePath && dfpc.sourceLineNumber <= linenum).OrderByDescending(dfpc => dfpc.sourceLineNumber).Take(1);
 
-                    if(items != null)
+                if(items != null)
+                {
+                    if(items.Count() > 0)
                     {
-                        if(items.Count() > 0)
+                        // Find this item in the treeview
+                        var treeItem = FindCodeItemInTree(CodeExplorerTree.Items, items.First());
+                        if(treeItem != null)
                         {
-                            // Find this item in the treeview
-                            var treeItem = FindCodeItemInTree(CodeExplorerTree.Items, items.First());
-                            if(treeItem != null)
-                            {
-                                treeItem.BringIntoView();
-                                treeItem.IsSelected = true;
-                            }
+                            treeItem.BringIntoView();
+                            treeItem.IsSelected = true;
                         }
                     }
                 }
@@ -1789,13 +1758,11 @@ namespace DataFlexSouceExplorer
             if(data_model != null)
             {
                 string templatedClassCode = Properties.Resources.NewClassTemplate;
-                var funcAct = HandlebarsDotNet.Handlebars.Compile(templatedClassCode);
-                string fileContent = funcAct(data_model);
+                var renderClass = HandlebarsDotNet.Handlebars.Compile(templatedClassCode);
+                string fileContent = renderClass(data_model);
 
 
                 TextEditor te = currentEditor();
-                int cursorPos = te.SelectionStart;
-
 
                 te.Document.Replace(te.SelectionStart, te.SelectionLength, fileContent);
             }
@@ -1827,8 +1794,8 @@ namespace DataFlexSouceExplorer
                 }
 
                 string templatedClassCode = Properties.Resources.NewClassTemplate;
-                var funcAct = HandlebarsDotNet.Handlebars.Compile(templatedClassCode);
-                string fileContent = funcAct(data_model);
+                var renderClass = HandlebarsDotNet.Handlebars.Compile(templatedClassCode);
+                string fileContent = renderClass(data_model);
 
                 if (workspaceOpen)
                 {
@@ -2038,8 +2005,7 @@ namespace DataFlexSouceExplorer
                 return;
             }
 
-            var encstype = tab.TextEncoding;
-            ted.Encoding = encstype;
+            ted.Encoding = tab.TextEncoding;
 
             // Test for Save-As
             if (string.IsNullOrEmpty(tab.FilePath))
@@ -2132,10 +2098,6 @@ namespace DataFlexSouceExplorer
                 return;
             }
 
-            var MenuItemClicked = sender as MenuItem;
-
-
-
             WorkspaceProject selectedprojectitem = projectsList.SelectedValue as WorkspaceProject;
 
             if(selectedprojectitem != null)
@@ -2151,14 +2113,14 @@ namespace DataFlexSouceExplorer
                 return;
             }
 
-            DataFlexSystemInfo dfspath = viewModel.dfws.GetDFSystemInfo();
-            if (dfspath == null)
+            DataFlexSystemInfo sysInfo = viewModel.dfws.GetDFSystemInfo();
+            if (sysInfo == null)
             {
                 MessageBox.Show("DataFlex not installed");
                 return;
             }
 
-            if (!dfspath.Installed)
+            if (!sysInfo.Installed)
             {
                 MessageBox.Show("DataFlex not installed");
                 return;
@@ -2291,8 +2253,6 @@ namespace DataFlexSouceExplorer
 
         private void MI_OpenProjectFromListClick(object sender, RoutedEventArgs e)
         {
-            var MenuItemClicked = sender as MenuItem;
-
             WorkspaceProject selectedprojectitem = projectsList.SelectedValue as WorkspaceProject;
 
             if(selectedprojectitem!=null)
@@ -2310,9 +2270,8 @@ namespace DataFlexSouceExplorer
         /// The menu header text is used as the name of the highlighting definition. Headers not in
         /// the list leave the highlighting unchanged.
         /// </summary>
-        private void MI_ChangeSyntaxkhHighlight(object sender, RoutedEventArgs e)
+        private void MI_ChangeSyntaxHighlight(object sender, RoutedEventArgs e)
         {
-            TextEditor te = currentEditor();
             EditorTabItem tab = EditorTabs.SelectedItem as EditorTabItem;
             if (tab == null)
             {
@@ -2320,10 +2279,9 @@ namespace DataFlexSouceExplorer
             }
 
             MenuItem mi = (MenuItem)sender;
-            var mix = mi.Header;
-            if (mix != null)
+            if (mi.Header != null)
             {
-                switch (mix as string)
+                switch (mi.Header as string)
                 {
                     case "XML":
                         tab.HighlightDef = HighlightingManager.Instance.GetDefinition(mi.Header.ToString());
@@ -2538,14 +2496,14 @@ namespace DataFlexSouceExplorer
 
         public void findresultList_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            var dd = this.findresultList.SelectedItem as FindResult;
-            if (dd == null)
+            var selectedResult = this.findresultList.SelectedItem as FindResult;
+            if (selectedResult == null)
             {
                 return;
             }
 
-            // Find thee entry in the list
-            DataFlexSourceLine dfsl = thisWindow.viewModel.dfp.Lines[(int)dd.CodeItem.LineNumber];
+            // Find the entry in the list
+            DataFlexSourceLine dfsl = thisWindow.viewModel.dfp.Lines[(int)selectedResult.CodeItem.LineNumber];
             if (dfsl == null)
             {
                 return;
@@ -2766,11 +2724,11 @@ namespace DataFlexSouceExplorer
         private void dependenciesList_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             // Show details for this dependency
-            var dd = this.dependenciesList.SelectedItem as DataFlexFileDependency;
-            if (dd != null)
+            var selectedDependency = this.dependenciesList.SelectedItem as DataFlexFileDependency;
+            if (selectedDependency != null)
             {
                 // Show details
-                this.viewModel.DependenciesDetails = new ObservableCollection<DataFlexFileDependencyDetail>(dd.Details);
+                this.viewModel.DependenciesDetails = new ObservableCollection<DataFlexFileDependencyDetail>(selectedDependency.Details);
             }
             else
             {
@@ -2781,15 +2739,15 @@ namespace DataFlexSouceExplorer
 
         private void dependenciesList_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            var dd = this.dependenciesList.SelectedItem as DataFlexFileDependency;
-            if (dd == null)
+            var selectedDependency = this.dependenciesList.SelectedItem as DataFlexFileDependency;
+            if (selectedDependency == null)
             {
                 return;
             }
 
-            if(!string.IsNullOrEmpty(dd.FilePath))
+            if(!string.IsNullOrEmpty(selectedDependency.FilePath))
             {
-                ShowFile(dd.FilePath, false);
+                ShowFile(selectedDependency.FilePath, false);
                 TextEditor ted = currentEditor();
                 if(ted != null)
                 {
@@ -2800,14 +2758,14 @@ namespace DataFlexSouceExplorer
 
         private void dependenciesDetailList_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            var dd = this.dependenciesDetailList.SelectedItem as DataFlexFileDependencyDetail;
-            if (dd == null)
+            var selectedDetail = this.dependenciesDetailList.SelectedItem as DataFlexFileDependencyDetail;
+            if (selectedDetail == null)
             {
                 return;
             }
 
-            // Find thee entry in the list
-            DataFlexSourceLine dfsl = viewModel.dfp.Lines[(int)dd.LineNumber];
+            // Find the entry in the list
+            DataFlexSourceLine dfsl = viewModel.dfp.Lines[(int)selectedDetail.LineNumber];
             if (dfsl == null)
             {
                 return;
@@ -2852,14 +2810,14 @@ namespace DataFlexSouceExplorer
 
         private void constantsList_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            var dd = this.constantsList.SelectedItem as DataFlexConstants;
-            if (dd == null)
+            var selectedConstant = this.constantsList.SelectedItem as DataFlexConstants;
+            if (selectedConstant == null)
             {
                 return;
             }
 
-            // Find thee entry in the list
-            DataFlexSourceLine dfsl = dd.Line;
+            // Find the entry in the list
+            DataFlexSourceLine dfsl = selectedConstant.Line;
             if (dfsl == null)
             {
                 return;

@@ -84,8 +84,7 @@ namespace DataFlexSouceExplorer {
         /// </summary>
         public void ShowConstants(int mode, int dir)
         {
-            List<DataFlexConstants> x = dfp.Constants;
-            this.Constants = new ObservableCollection<DataFlexConstants>(x);
+            this.Constants = new ObservableCollection<DataFlexConstants>(dfp.Constants);
         }
 
         /// <summary>
@@ -94,7 +93,7 @@ namespace DataFlexSouceExplorer {
         /// </summary>
         public void ShowDependencies(int mode, int dir)
         {
-            List<DataFlexFileDependency> x = dfp.UsedFiles;
+            List<DataFlexFileDependency> dependencies = dfp.UsedFiles;
 
             switch (mode)
             {
@@ -103,28 +102,28 @@ namespace DataFlexSouceExplorer {
                 case 1: //sort by status
                     if (dir == 0)
                     {
-                        x = x.OrderBy(e => e.Status).ToList();
+                        dependencies = dependencies.OrderBy(e => e.Status).ToList();
                     }
                     else
                     {
-                        x = x.OrderByDescending(e => e.Status).ToList();
+                        dependencies = dependencies.OrderByDescending(e => e.Status).ToList();
                     }
                     break;
                 case 2: //sort by file name
                     if (dir == 0)
                     {
-                        x = x.OrderBy(e => e.FileName).ToList();
+                        dependencies = dependencies.OrderBy(e => e.FileName).ToList();
                     }
                     else
                     {
-                        x = x.OrderByDescending(e => e.FileName).ToList();
+                        dependencies = dependencies.OrderByDescending(e => e.FileName).ToList();
                     }
                     break;
             }
              
             // A new collection is assigned so the setter raises the change notice; sorting in
             // place would not refresh the binding.
-            this.Dependencies = new ObservableCollection<DataFlexFileDependency>(x);
+            this.Dependencies = new ObservableCollection<DataFlexFileDependency>(dependencies);
         }
 
         public int MaxMethodLinesWarning { get; set; }

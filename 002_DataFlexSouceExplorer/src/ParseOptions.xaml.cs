@@ -64,27 +64,26 @@ namespace DataFlexSouceExplorer
             FillLibraries(dfws);
             LibraryWsLB.ItemsSource = LibrariesList;
 
-            // WarningFlags positions are fixed per warning. Index 0 is public and 1 is private, so
-            // the order here differs from the layout. Indices 9 to 11 are not shown in this dialog
-            // and keep the parser's values.
-            warn_propPrivate.IsChecked = dfParser.WarningFlags[1];
-            warn_propPublic.IsChecked = dfParser.WarningFlags[0];
-            warn_VariableLocal.IsChecked = dfParser.WarningFlags[2];
-            warn_FunctionWithEndProc.IsChecked = dfParser.WarningFlags[3];
-            warn_EndForLoop.IsChecked = dfParser.WarningFlags[4];
-            warn_FunctionRetInProc.IsChecked = dfParser.WarningFlags[5];
-            warn_GlobalVarWithoutKeyword.IsChecked = dfParser.WarningFlags[6];
-            warn_ProcReturnInsideFunc.IsChecked = dfParser.WarningFlags[7];
-            warn_ProcEndsWithEndFunc.IsChecked = dfParser.WarningFlags[8];
-            warn_ForwardGetNotInFunction.IsChecked = dfParser.WarningFlags[12];
-            warn_ForwardSetNotInProcSet.IsChecked = dfParser.WarningFlags[13];
-            warn_ForwardSendNotInProc.IsChecked = dfParser.WarningFlags[14];
-            warn_ForwardDifferentMethod.IsChecked = dfParser.WarningFlags[15];
-            warn_RecursiveUseOfInclude.IsChecked = dfParser.WarningFlags[16];
-            warn_FunctionWithDifferentReturn.IsChecked = dfParser.WarningFlags[17];
-            warn_VarNameForType.IsChecked = dfParser.WarningFlags[18];
-            warn_Exclamation.IsChecked = dfParser.WarningFlags[19];
-            warn_TypeVariables.IsChecked = dfParser.WarningFlags[20];
+            // DuplicateMethod, DuplicateMethodName and FunctionWithoutFunctionReturn are not shown
+            // in this dialog and keep the parser's values.
+            warn_propPrivate.IsChecked = dfParser.WarningFlags[(int)WarningFlag.PropertyPrivate];
+            warn_propPublic.IsChecked = dfParser.WarningFlags[(int)WarningFlag.PropertyPublic];
+            warn_VariableLocal.IsChecked = dfParser.WarningFlags[(int)WarningFlag.VariableLocal];
+            warn_FunctionWithEndProc.IsChecked = dfParser.WarningFlags[(int)WarningFlag.FunctionEndsWithEndProcedure];
+            warn_EndForLoop.IsChecked = dfParser.WarningFlags[(int)WarningFlag.EndUsedForLoop];
+            warn_FunctionRetInProc.IsChecked = dfParser.WarningFlags[(int)WarningFlag.FunctionReturnInsideProcedure];
+            warn_GlobalVarWithoutKeyword.IsChecked = dfParser.WarningFlags[(int)WarningFlag.GlobalVarWithoutKeyword];
+            warn_ProcReturnInsideFunc.IsChecked = dfParser.WarningFlags[(int)WarningFlag.ProcedureReturnInsideFunction];
+            warn_ProcEndsWithEndFunc.IsChecked = dfParser.WarningFlags[(int)WarningFlag.ProcedureEndsWithEndFunction];
+            warn_ForwardGetNotInFunction.IsChecked = dfParser.WarningFlags[(int)WarningFlag.ForwardGetNotInFunction];
+            warn_ForwardSetNotInProcSet.IsChecked = dfParser.WarningFlags[(int)WarningFlag.ForwardSetNotInProcSet];
+            warn_ForwardSendNotInProc.IsChecked = dfParser.WarningFlags[(int)WarningFlag.ForwardSendNotInProc];
+            warn_ForwardDifferentMethod.IsChecked = dfParser.WarningFlags[(int)WarningFlag.ForwardDifferentMethod];
+            warn_RecursiveUseOfInclude.IsChecked = dfParser.WarningFlags[(int)WarningFlag.RecursiveUseOfInclude];
+            warn_FunctionWithDifferentReturn.IsChecked = dfParser.WarningFlags[(int)WarningFlag.FunctionWithDifferentReturn];
+            warn_VarNameForType.IsChecked = dfParser.WarningFlags[(int)WarningFlag.VariableNameForType];
+            warn_Exclamation.IsChecked = dfParser.WarningFlags[(int)WarningFlag.ExclamationMarks];
+            warn_TypeVariables.IsChecked = dfParser.WarningFlags[(int)WarningFlag.TypeVars];
         }
         private void cancelBtn_Click(object sender, RoutedEventArgs e)
         {
@@ -195,24 +194,24 @@ namespace DataFlexSouceExplorer
             }
             dfParser.AllowEmptyLineBeforePriorComments = allowEmptyBeforePriorCk.IsChecked == true;
             // Every flag the dialog shows is written back, whether or not the user changed it.
-            dfParser.WarningFlags[1] = (bool)warn_propPrivate.IsChecked;
-            dfParser.WarningFlags[0] = (bool)warn_propPublic.IsChecked;
-            dfParser.WarningFlags[2] = (bool)warn_VariableLocal.IsChecked;
-            dfParser.WarningFlags[3] = (bool)warn_FunctionWithEndProc.IsChecked;
-            dfParser.WarningFlags[4] = (bool)warn_EndForLoop.IsChecked;
-            dfParser.WarningFlags[5] = (bool)warn_FunctionRetInProc.IsChecked;
-            dfParser.WarningFlags[6] = (bool)warn_GlobalVarWithoutKeyword.IsChecked;
-            dfParser.WarningFlags[7] = (bool)warn_ProcReturnInsideFunc.IsChecked;
-            dfParser.WarningFlags[8] = (bool)warn_ProcEndsWithEndFunc.IsChecked;
-            dfParser.WarningFlags[12] = (bool)warn_ForwardGetNotInFunction.IsChecked;
-            dfParser.WarningFlags[13] = (bool)warn_ForwardSetNotInProcSet.IsChecked ;
-            dfParser.WarningFlags[14] = (bool)warn_ForwardSendNotInProc.IsChecked;
-            dfParser.WarningFlags[15] = (bool)warn_ForwardDifferentMethod.IsChecked;
-            dfParser.WarningFlags[16] = (bool)warn_RecursiveUseOfInclude.IsChecked;
-            dfParser.WarningFlags[17] = (bool)warn_FunctionWithDifferentReturn.IsChecked;
-            dfParser.WarningFlags[18] = (bool)warn_VarNameForType.IsChecked;
-            dfParser.WarningFlags[19] = (bool)warn_Exclamation.IsChecked;
-            dfParser.WarningFlags[20] = (bool)warn_TypeVariables.IsChecked;
+            dfParser.WarningFlags[(int)WarningFlag.PropertyPrivate] = (bool)warn_propPrivate.IsChecked;
+            dfParser.WarningFlags[(int)WarningFlag.PropertyPublic] = (bool)warn_propPublic.IsChecked;
+            dfParser.WarningFlags[(int)WarningFlag.VariableLocal] = (bool)warn_VariableLocal.IsChecked;
+            dfParser.WarningFlags[(int)WarningFlag.FunctionEndsWithEndProcedure] = (bool)warn_FunctionWithEndProc.IsChecked;
+            dfParser.WarningFlags[(int)WarningFlag.EndUsedForLoop] = (bool)warn_EndForLoop.IsChecked;
+            dfParser.WarningFlags[(int)WarningFlag.FunctionReturnInsideProcedure] = (bool)warn_FunctionRetInProc.IsChecked;
+            dfParser.WarningFlags[(int)WarningFlag.GlobalVarWithoutKeyword] = (bool)warn_GlobalVarWithoutKeyword.IsChecked;
+            dfParser.WarningFlags[(int)WarningFlag.ProcedureReturnInsideFunction] = (bool)warn_ProcReturnInsideFunc.IsChecked;
+            dfParser.WarningFlags[(int)WarningFlag.ProcedureEndsWithEndFunction] = (bool)warn_ProcEndsWithEndFunc.IsChecked;
+            dfParser.WarningFlags[(int)WarningFlag.ForwardGetNotInFunction] = (bool)warn_ForwardGetNotInFunction.IsChecked;
+            dfParser.WarningFlags[(int)WarningFlag.ForwardSetNotInProcSet] = (bool)warn_ForwardSetNotInProcSet.IsChecked ;
+            dfParser.WarningFlags[(int)WarningFlag.ForwardSendNotInProc] = (bool)warn_ForwardSendNotInProc.IsChecked;
+            dfParser.WarningFlags[(int)WarningFlag.ForwardDifferentMethod] = (bool)warn_ForwardDifferentMethod.IsChecked;
+            dfParser.WarningFlags[(int)WarningFlag.RecursiveUseOfInclude] = (bool)warn_RecursiveUseOfInclude.IsChecked;
+            dfParser.WarningFlags[(int)WarningFlag.FunctionWithDifferentReturn] = (bool)warn_FunctionWithDifferentReturn.IsChecked;
+            dfParser.WarningFlags[(int)WarningFlag.VariableNameForType] = (bool)warn_VarNameForType.IsChecked;
+            dfParser.WarningFlags[(int)WarningFlag.ExclamationMarks] = (bool)warn_Exclamation.IsChecked;
+            dfParser.WarningFlags[(int)WarningFlag.TypeVars] = (bool)warn_TypeVariables.IsChecked;
             // Setting DialogResult to true before Close tells the caller of ShowDialog to go on
             // with the parse.
             this.DialogResult = true;
