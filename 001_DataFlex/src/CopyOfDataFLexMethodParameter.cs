@@ -3,8 +3,7 @@ using System;
 namespace DataFlex
 {
     /// <summary>
-    /// Holds the same three fields as DataFLexMethodParameter; nothing shown here reads or writes
-    /// it.
+    /// Holds the same three fields as DataFLexMethodParameter; nothing reads or writes it.
     /// </summary>
     public class CopyOfDataFLexMethodParameter
     {
